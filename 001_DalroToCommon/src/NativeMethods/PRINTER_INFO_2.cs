@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace DalroTo.VelmeBex.EVTANEX
+namespace DalroTo.Common.NativeMethods
 {
 	/// <summary>
 	/// Structure contains information about a printer, including the name of 

@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# Builds every project and runs every test project under tests/ with the xunit console runner
+# under Mono (inside Xvfb, as some tests make windows). Prints "N passed, N failed" at the end.
+set -uo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+
+dotnet build DalroTo.sln -nologo -v q || exit 1
+
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+
+passed=0; failed=0; status=0
+for dll in tests/*Tests/bin/Debug/net48/*Tests.dll; do
+  log=$(mktemp)
+  xvfb-run -a mono "$runner" "$dll" -noappdomain 2>&1 | tee "$log"
+  [ "${PIPESTATUS[0]}" -eq 0 ] || status=1
+  summary=$(grep -E "Total: [0-9]+" "$log" | tail -n 1)
+  total=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$summary")
+  errors=$(sed -E 's/.*Errors: ([0-9]+).*/\1/' <<<"$summary")
+  fails=$(sed -E 's/.*Failed: ([0-9]+).*/\1/' <<<"$summary")
+  skipped=$(sed -E 's/.*Skipped: ([0-9]+).*/\1/' <<<"$summary")
+  if [ -z "$summary" ]; then status=1; failed=$((failed + 1)); else
+    passed=$((passed + total - fails - skipped)); failed=$((failed + fails + errors)); fi
+  rm -f "$log"
+done
+echo "$passed passed, $failed failed"
+[ "$failed" -eq 0 ] || status=1
+exit $status
