@@ -6,6 +6,7 @@ using System.Text;
 using System.Security.Principal;
 
 using DalroTo.Common.Logging;
+using DalroTo.Common.NativeMethods;
 
 namespace DalroTo.VelmeBex.EVTANEX
 {

@@ -106,13 +106,13 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 p1 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSQUERYINITPARAMS)));
                 openStruct.cbStruct = (UInt32)Marshal.SizeOf(openStruct);
                 queryInitParams.cbStruct = (UInt32)Marshal.SizeOf(queryInitParams);
-                queryInitParams.dwFlags = Constants.DSQPF_NOSAVE;
+                queryInitParams.dwFlags = ObjectPickerFlags.DSQPF_FLAGS.DSQPF_NOSAVE;
                 queryInitParams.pDefaultSaveLocation = "";
                 queryInitParams.pDefaultScope = "";
                 queryInitParams.pPassword = "";
                 queryInitParams.pServer = "";
                 queryInitParams.pUserName = "";
-                openStruct.dwFlags = Constants.OQWF_OKCANCEL | Constants.OQWF_DEFAULTFORM | Constants.OQWF_REMOVEFORMS | Constants.OQWF_HIDEMENUS;
+                openStruct.dwFlags = ObjectPickerFlags.QQWF_FLAGS.OQWF_OKCANCEL | ObjectPickerFlags.QQWF_FLAGS.OQWF_DEFAULTFORM | ObjectPickerFlags.QQWF_FLAGS.OQWF_REMOVEFORMS | ObjectPickerFlags.QQWF_FLAGS.OQWF_HIDEMENUS;
                 Guid IID = new Guid("8a23e65e-31c2-11d0-891c-00a024ab2dbb");
                 openStruct.clsidHandler = IID;
                 Guid CLSID_PrinterForm = new Guid("b577f070-7ee2-11d0-913f-00aa00c16e65");

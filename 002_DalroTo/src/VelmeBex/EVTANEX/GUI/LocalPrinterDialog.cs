@@ -8,6 +8,7 @@ using System.Windows.Forms;
 
 using DalroTo.Common.Localization;
 using DalroTo.VelmeBex.EVTANEX;
+using DalroTo.Common.NativeMethods;
 #endregion
 
 namespace DalroTo.VelmeBex.EVTANEX.GUI

@@ -17,7 +17,6 @@ using DalroTo.Common.UIComponents.ObjectPicker;
 using Microsoft.Win32;
 using DalroTo.Common.Localization;
 using Microsoft.Win32.SafeHandles;
-using DalroTo.Common.TPConfiguration;
 using System.Security.Principal;
 using DalroTo.Common.Logging;
 #endregion

@@ -6,11 +6,11 @@ using System.Windows.Forms;
 using Microsoft.ManagementConsole;
 using Microsoft.ManagementConsole.Advanced;
 using System.ComponentModel;
-using DalroTo.VelmeBex.EVTANEX.AppCenterAdministration;
-using DalroTo.AdminCenter.WMI;
+using System.Collections.Generic;
+using DalroTo.Common;
+using DalroTo.Common.Services;
 using DalroTo.Common.Localization;
 using System.Data.SqlClient;
-using ManagementService.FormatConverterService;
 
 namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 {
@@ -369,6 +369,32 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
             m_brWorkerServer.WorkerReportsProgress = false;
         }
 
+        /// <summary>
+        /// Searches the SQL Servers of the network; the names are the worker's result.
+        /// </summary>
+        public void OnBackgroundWorkerServer_DoWork(object sender, DoWorkEventArgs e)
+        {
+            logger.Trace("OnBackgroundWorkerServer_DoWork...");
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            this.m_ThreadServerError = string.Empty;
+            try
+            {
+                List<string> servers = SqlServerHelper.QuerySqlServers();
+                if (worker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                e.Result = servers.ToArray();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex.ToString());
+                this.m_ThreadServerError = LocalizedResources.GetString("MESSAGE_ServerConnectFailed");
+                e.Result = null;
+            }
+        }
+
         public void OnBackgroundWorkerServer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             logger.Trace("OnBackgroundWorkerServer_RunWorkerCompleted...");
@@ -463,6 +489,48 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
             this.m_brWorkerDatabases.DoWork += new DoWorkEventHandler(OnBackgroundWorkerDatabase_DoWork);
             this.m_brWorkerDatabases.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnBackgroundWorkerDatabase_RunWorkerCompleted);
             this.m_brWorkerDatabases.WorkerReportsProgress = false;
+        }
+
+        /// <summary>
+        /// Reads the database names of the server passed as argument, with the port and login of
+        /// the page; the names are the worker's result.
+        /// </summary>
+        public void OnBackgroundWorkerDatabase_DoWork(object sender, DoWorkEventArgs e)
+        {
+            logger.Trace("OnBackgroundWorkerDatabase_DoWork...");
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            this.m_ThreadDatabaseError = string.Empty;
+
+            SqlCredentials credentials = new SqlCredentials();
+            credentials.ServerName = (string)e.Argument;
+            if (!string.IsNullOrEmpty(this.textBox_TCPPort.Text))
+            {
+                credentials.ServerName += "," + this.textBox_TCPPort.Text;
+            }
+            if (this.RB_WindowsAuth.Checked)
+            {
+                credentials.AuthenticationMode = SqlAuthenticationMode.Win;
+            }
+            else
+            {
+                credentials.AuthenticationMode = SqlAuthenticationMode.Sql;
+                credentials.Login = this.TEXTBOX_UserName.Text;
+                credentials.Password = this.TEXTBOX_Password.Text;
+            }
+
+            List<string> databases = SqlServerHelper.GetDatabaseNames(credentials);
+            if (worker.CancellationPending)
+            {
+                e.Cancel = true;
+                return;
+            }
+            if (databases.Count == 0)
+            {
+                this.m_ThreadDatabaseError = LocalizedResources.GetString("MESSAGE_DatabaseConnetFailed");
+                e.Result = null;
+                return;
+            }
+            e.Result = databases.ToArray();
         }
 
         public void OnBackgroundWorkerDatabase_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
