@@ -90,7 +90,6 @@ namespace DalroTo.VelmeBex.EVTANEX
             m_ListSettings.Columns.Add(LocalizedResources.GetString("HEADER_ServerSettings"), 220);
             m_ListSettings.Columns.Add(string.Empty, 400);
             m_ListSettings.Height = 300;
-            m_ListSettings.Dock = DockStyle.Top;
             m_ListSettings.ContextMenu = m_ContextMenus.InitCMEditSettings();
 
             m_ListPrinters = new ListView();
@@ -102,7 +101,6 @@ namespace DalroTo.VelmeBex.EVTANEX
             m_ListPrinters.Columns.Add("Location", 120);
             m_ListPrinters.Columns.Add("Comment", 160);
             m_ListPrinters.Height = 260;
-            m_ListPrinters.Dock = DockStyle.Top;
             m_ListPrinters.ColumnClick += new ColumnClickEventHandler(OnListPrinters_ColumnClick);
             m_ListPrinters.MouseUp += new MouseEventHandler(OnListPrinters_MouseUp);
             m_CMPrinters = m_ContextMenus.InitCMPrinters();
@@ -129,9 +127,15 @@ namespace DalroTo.VelmeBex.EVTANEX
         {
             CollapsiblePanel panel = new CollapsiblePanel();
             panel.BoldText = title;
+            panel.NormalText = string.Empty;
+            panel.HelpText = string.Empty;
             panel.Dock = DockStyle.Top;
             panel.ShowHelpGlyph = false;
+            // The list sits below the header; the panel keeps the height of both.
+            content.SetBounds(1, panel.PanelHeaderHeight + 1, 640, content.Height);
+            content.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             panel.Controls.Add(content);
+            panel.MinimumSize = new Size(0, panel.PanelHeaderHeight + content.Height + 4);
             panel.TaskClicked += new CollapsiblePanel.PanelTaskClickedEventHandler(OnPanel_TaskClicked);
             return panel;
         }
