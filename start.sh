@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Builds everything, installs the snap-in with installutil and opens it in the console stand-in.
+# The stand-ins' data (stubs/data) is copied to a scratch folder first and the run uses a scratch
+# registry there, so a run never changes the repository or the machine's registry.
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+
+dotnet build DalroTo.sln -nologo -v q >/dev/null
+
+run=$(mktemp -d)
+cp -r stubs/data "$run/data"
+export DALROTO_STUB_DATA="$run/data"
+export MONO_REGISTRY_PATH="$run/registry"
+echo "Stand-in data and registry of this run: $run"
+
+mono /usr/lib/mono/4.5/installutil.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll >/dev/null
+
+host=(mono stubs/ConsoleHost/bin/Debug/net48/ConsoleHost.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll)
+if [ -n "${DISPLAY:-}" ]; then "${host[@]}"; else xvfb-run -a "${host[@]}"; fi
