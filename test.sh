@@ -13,11 +13,12 @@ runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 # The tests run on a scratch registry (HKLM) and a scratch home (HKCU), never the machine's.
 scratch=$(mktemp -d)
 export MONO_REGISTRY_PATH="$scratch/registry"
+mkdir -p "$scratch/home"
 
 passed=0; failed=0; status=0
 for dll in tests/*Tests/bin/Debug/net48/*Tests.dll; do
   log=$(mktemp)
-  HOME="$scratch/home" xvfb-run -a mono "$runner" "$dll" 2>&1 | tee "$log"
+  HOME="$scratch/home" xvfb-run -a mono "$runner" "$dll" -noshadow 2>&1 | tee "$log"
   [ "${PIPESTATUS[0]}" -eq 0 ] || status=1
   summary=$(grep -E "Total: [0-9]+" "$log" | tail -n 1)
   total=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$summary")

@@ -111,7 +111,7 @@ namespace DalroTo.Common.Localization {
             restrictionName = restrictionNameDefault = callingAssembly;
             // A path without a backslash yields no language at all. Even the global registry keys
             // are not read in that case.
-            int startIndex = restrictionNameDefault.LastIndexOf('\\');
+            int startIndex = restrictionNameDefault.LastIndexOf(Path.DirectorySeparatorChar);
             if(startIndex < 0) {
                 return null;
             }
