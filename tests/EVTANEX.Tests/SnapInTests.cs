@@ -157,7 +157,7 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
-        public void LanguageIsLookedUpInUserProductThenMachineOrder()
+        public void LanguageIsLookedUpInTheUsersKeysBeforeTheMachines()
         {
             using (ScratchFolder folder = new ScratchFolder())
             {
@@ -168,7 +168,7 @@ namespace EVTANEX.Tests
                 Registry.LocalMachine.CreateSubKey(@"SOFTWARE\DalroTo\EVTANEX").SetValue("Lang", "ENU");
                 Assert.Equal("ENU", LanguageLookup.Find(assembly));
                 Registry.CurrentUser.CreateSubKey(@"SOFTWARE\DalroTo").SetValue("Lang", "DEU");
-                Assert.Equal("ENU", LanguageLookup.Find(assembly));
+                Assert.Equal("DEU", LanguageLookup.Find(assembly));
                 Registry.CurrentUser.CreateSubKey(@"SOFTWARE\DalroTo\EVTANEX").SetValue("Lang", "ESN");
                 Assert.Equal("ESN", LanguageLookup.Find(assembly));
                 Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\DalroTo");
