@@ -262,7 +262,10 @@ namespace DalroTo.Common {
                 // A single byte 2 sent to UDP port 1434 on the broadcast address asks every SQL
                 // Server Browser on the local subnet to reply with its instance list.
                 byte[] sendbuff = new byte[] { 2 };
-                IPEndPoint ipe = new IPEndPoint(IPAddress.Broadcast, 1434);
+                // The application setting SqlBrowserAddress names one address to ask instead of the
+                // whole subnet.
+                string browserAddress = System.Configuration.ConfigurationManager.AppSettings["SqlBrowserAddress"];
+                IPEndPoint ipe = new IPEndPoint(string.IsNullOrEmpty(browserAddress) ? IPAddress.Broadcast : IPAddress.Parse(browserAddress), 1434);
                 serverSocket.SendTo(sendbuff, ipe);
 
                 byte[] buffer = new byte[1024];
