@@ -11,6 +11,8 @@ dotnet build DalroTo.sln -nologo -v q >/dev/null
 run=$(mktemp -d)
 cp -r stubs/data "$run/data"
 export DALROTO_STUB_DATA="$run/data"
+# The sample machine registry (stubs/data/registry: the settings the pages keep) starts the run's registry.
+cp -r stubs/data/registry "$run/registry"
 export MONO_REGISTRY_PATH="$run/registry"
 echo "Stand-in data and registry of this run: $run"
 

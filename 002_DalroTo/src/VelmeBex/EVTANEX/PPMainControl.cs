@@ -69,10 +69,18 @@ namespace DalroTo.VelmeBex.EVTANEX
 
         #region Properties
 
+        /// <summary>
+        /// The server the view works on; the view sets it last when it initializes, and the
+        /// control then loads both panels.
+        /// </summary>
         public string Server
         {
             get { return m_Server; }
-            set { m_Server = value; }
+            set
+            {
+                m_Server = value;
+                LoadData();
+            }
         }
 
         #endregion
@@ -141,15 +149,13 @@ namespace DalroTo.VelmeBex.EVTANEX
         }
 
         /// <summary>
-        /// Called by the console when the view is created: joins the node's refresh event,
-        /// restores the collapsed state of the panels, loads both panels and warns about port
-        /// monitor ports that have no configuration.
+        /// Called by the console when the view is created: joins the node's refresh event and
+        /// restores the collapsed state of the panels.
         /// </summary>
         public void Initialize(FormView view)
         {
             m_PPViewNode = (PPViewNode)view.ScopeNode;
             m_PPViewNode.RefreshEvent += new EventHandler(OnRefreshEvent);
-            m_Server = m_PPViewNode.Server;
 
             RegistryKey key = Registry.CurrentUser.OpenSubKey(REGKEY_EVTANEX);
             if (key != null)
@@ -158,7 +164,13 @@ namespace DalroTo.VelmeBex.EVTANEX
                 if (Convert.ToInt32(key.GetValue("PrinterPanelCollapsed", 0)) == 1) m_PanelPrinters.Collapse();
                 key.Close();
             }
+        }
 
+        /// <summary>
+        /// Loads both panels and warns about port monitor ports that have no configuration.
+        /// </summary>
+        private void LoadData()
+        {
             if (CheckIfAdminAndRegistry())
             {
                 RunRefresh(REFRESHUNIT.REFRESH_SILENT_Settings);
