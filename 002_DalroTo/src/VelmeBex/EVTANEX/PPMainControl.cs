@@ -47,7 +47,8 @@ namespace DalroTo.VelmeBex.EVTANEX
         private FormProgress m_FrmProgress;
 
         private int m_LastSortColumn = 0;
-        private bool m_SortReverse = false;
+        // CompareListViewItems sorts larger values first unless reversed: the list starts ascending.
+        private bool m_SortReverse = true;
 
         #endregion
 
