@@ -21,7 +21,7 @@ namespace EVTANEX.Tests
         private readonly HashSet<Form> m_Handled = new HashSet<Form>();
 
         /// <summary>A control of a dialog, by its field name.</summary>
-        public static T Field<T>(Form form, string name)
+        public static T Field<T>(Control form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }

@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Linq;
+using DalroTo.Common.Localization;
+using DalroTo.Common.Tests;
+using DalroTo.VelmeBex.EVTANEX;
+using DalroTo.VelmeBex.EVTANEX.PropertyPages;
+using Microsoft.ManagementConsole;
+using Microsoft.Win32;
+using Xunit;
+
+namespace EVTANEX.Tests
+{
+    /// <summary>
+    /// The property sheet as the console builds it from the node, and what its pages save.
+    /// </summary>
+    public class PropertyPageTests : IDisposable
+    {
+        private readonly StubData m_Data = new StubData();
+        private readonly MessageRecorder m_Recorder = new MessageRecorder();
+        private readonly SnapInConsole m_Console;
+        private readonly PropertySheet m_Sheet;
+
+        public PropertyPageTests()
+        {
+            foreach (string product in new[] { "TPFMExt", "TPFMSISAPIExtension", "TPFMSMon", "TPView", @"EVTANEX\BarCodeScan", @"EVTANEX\SeccOS", @"TPFMExt\BarCodeScan" })
+            {
+                Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\" + product).Close();
+            }
+            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
+            key.SetValue("JobPath", m_Data.Folder);
+            key.SetValue("IISAuthUser", @"PRINTSRV\ppweb");
+            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
+            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
+            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
+            m_Console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
+            m_Sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
+            m_Sheet.Window.Show();
+        }
+
+        public void Dispose()
+        {
+            m_Sheet.Window.Close();
+            m_Recorder.Dispose();
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Dalroto", false);
+            m_Data.Dispose();
+        }
+
+        private T Page<T>() where T : PropertyPage
+        {
+            return m_Sheet.Pages.OfType<T>().Single();
+        }
+
+        private static void Type(System.Windows.Forms.Control control, string field, string text)
+        {
+            MessageRecorder.Field<System.Windows.Forms.TextBox>(control, field).Text = text;
+        }
+
+        private static object Value(string key, string name)
+        {
+            return Registry.LocalMachine.OpenSubKey(@"Software\Dalroto\" + key).GetValue(name);
+        }
+
+        [Fact]
+        public void SheetHasTheFourPagesInOrderAndApplyFollowsDirty()
+        {
+            Assert.Equal(new[] { "General", "Directory account", "Authentication methods", "Tracking" }, m_Sheet.Pages.Select(p => p.Title));
+            Assert.False(m_Sheet.ApplyEnabled);
+            Page<PropPageADAMAccount>().Dirty = true;
+            Assert.True(m_Sheet.ApplyEnabled);
+            Assert.True(m_Sheet.ApplyPages(false));
+            Assert.False(m_Sheet.ApplyEnabled);
+        }
+
+        [Fact]
+        public void GeneralPageSavesJobFolderAccountAndAgeAndConfiguresThePorts()
+        {
+            PropPageGeneral page = Page<PropPageGeneral>();
+            PropPageGeneralControl control = (PropPageGeneralControl)page.Control;
+            Assert.Equal(m_Data.Folder, control.JobPath);
+            string jobs = Path.Combine(m_Data.Folder, "jobs", "new");
+            control.JobPath = jobs;
+            Type(control, "TB_Name", "webuser");
+            Type(control, "TB_Password", "web-secret");
+            Type(control, "EDIT_MaxPrintJobAge", "48");
+            page.Dirty = true;
+
+            Assert.True(m_Sheet.ApplyPages(false));
+            Assert.True(Directory.Exists(jobs));
+            Assert.Equal(jobs, Value("EVTANEX", "JobPath"));
+            Assert.Equal(jobs, Value("TPFMExt", "JobPath"));
+            Assert.Equal(Environment.MachineName + @"\webuser", Value("TPFMSISAPIExtension", "IISAuthUser"));
+            Assert.Equal(48, Value("EVTANEX", "MaxPrintJobAge"));
+            Assert.Equal("web-secret", Encryption.Decrypt((string)Value("EVTANEX", "IISAuthPwd")));
+            Assert.Contains("password=web-secret", File.ReadAllText(m_Data.File("win32.ini")));
+        }
+
+        [Fact]
+        public void GeneralPageRejectsBadAgeAndNames()
+        {
+            PropPageGeneral page = Page<PropPageGeneral>();
+            PropPageGeneralControl control = (PropPageGeneralControl)page.Control;
+            Type(control, "EDIT_MaxPrintJobAge", "x1");
+            Assert.False(control.CheckMaxPrintJobAge());
+            Type(control, "EDIT_MaxPrintJobAge", "12");
+            Assert.True(control.CheckMaxPrintJobAge());
+            Type(control, "TB_Name", @"DOMAIN\");
+            Assert.False(control.CheckNameFormat());
+            Type(control, "TB_Name", "user@");
+            Assert.False(control.CheckNameFormat());
+            Type(control, "TB_Name", "user@dalroto.local");
+            Assert.True(control.CheckNameFormat());
+            Type(control, "TB_Name", "");
+            Assert.False(control.CheckNameFormat());
+
+            Type(control, "TB_Name", @"DOMAIN\");
+            page.Dirty = true;
+            Assert.False(m_Sheet.ApplyPages(false));
+            Assert.Equal(LocalizedResources.GetString("FAIL_IncorrectUserNameFormat"), m_Recorder.Messages.Last());
+            Assert.Equal(@"PRINTSRV\ppweb", Value("EVTANEX", "IISAuthUser"));
+        }
+
+        [Fact]
+        public void DirectoryAccountPageWritesTheUrlToFourKeysAndTheAccountToThree()
+        {
+            PropPageADAMAccount page = Page<PropPageADAMAccount>();
+            PropPageADAMAccountControl control = (PropPageADAMAccountControl)page.Control;
+            Type(control, "TB_URL", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
+            Type(control, "TB_Name", @"PRINTSRV\adamsvc");
+            Type(control, "TB_Password", "new-secret");
+            page.Dirty = true;
+            Assert.True(m_Sheet.ApplyPages(false));
+            foreach (string key in new[] { "TPFMSISAPIExtension", "TPFMSMon", "EVTANEX", "TPFMExt" })
+            {
+                Assert.Equal("LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV", Value(key, "LdapUrl"));
+            }
+            foreach (string key in new[] { "TPFMSISAPIExtension", "TPFMSMon", "EVTANEX" })
+            {
+                Assert.Equal(@"PRINTSRV\adamsvc", Value(key, "LdapUser"));
+                Assert.Equal("new-secret", Encryption.Decrypt((string)Value(key, "LdapPwd")));
+            }
+        }
+
+        [Fact]
+        public void DirectoryAccountPageReportsAMissingKey()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Dalroto\TPFMSMon");
+            PropPageADAMAccount page = Page<PropPageADAMAccount>();
+            page.Dirty = true;
+            Assert.False(m_Sheet.ApplyPages(false));
+            Assert.Contains(LocalizedResources.GetString("FAIL_ReadMonitorSettings"), m_Recorder.Messages.Last());
+        }
+
+        [Fact]
+        public void AuthenticationPageStoresPinBarcodeAndServerUrl()
+        {
+            PropPageAuthMethods page = Page<PropPageAuthMethods>();
+            PropPageAuthMethodsControl control = (PropPageAuthMethodsControl)page.Control;
+            MessageRecorder.Field<System.Windows.Forms.CheckBox>(control, "CB_Barcode").Checked = true;
+            page.Dirty = true;
+            Assert.False(m_Sheet.ApplyPages(false));
+            Assert.Equal(LocalizedResources.GetString("FAIL_PPServerURLEmpty"), m_Recorder.Messages.Last());
+
+            MessageRecorder.Field<System.Windows.Forms.TextBox>(control, "EDIT_DefaultUserPIN").Text = "1234";
+            control.PPServerURL = "https://pp.dalroto.local";
+            MessageRecorder.Field<System.Windows.Forms.TextBox>(control, "EDIT_EMailServerName").Text = "mail.dalroto.local";
+            MessageRecorder.Field<System.Windows.Forms.CheckBox>(control, "CB_ForcePinEntry_asDefault").Checked = true;
+            Assert.True(m_Sheet.ApplyPages(false));
+            Assert.Equal("1234", Encryption.Decrypt((string)Value("EVTANEX", "DefaultUserPIN")));
+            Assert.Equal("1234", Encryption.Decrypt((string)Value("TPFMExt", "DefaultUserPIN")));
+            Assert.Equal(1, Value(@"EVTANEX\BarCodeScan", "Activate"));
+            Assert.Equal("mail.dalroto.local", Value(@"TPFMExt\BarCodeScan", "Mailserver"));
+            Assert.Contains("<property name=\"DalroTo-fmpPPServerURL\">https://pp.dalroto.local</property>", File.ReadAllText(m_Data.File("directory.xml")));
+        }
+    }
+}
