@@ -16,6 +16,10 @@ cp -r stubs/data/registry "$run/registry"
 export MONO_REGISTRY_PATH="$run/registry"
 echo "Stand-in data and registry of this run: $run"
 
+# The SQL Server stand-in serves the tracking page's searches on 127.0.0.1 while the console runs.
+mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe >"$run/sqlserver.log" 2>&1 &
+trap 'kill $! 2>/dev/null' EXIT
+
 mono /usr/lib/mono/4.5/installutil.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll >/dev/null
 
 host=(mono stubs/ConsoleHost/bin/Debug/net48/ConsoleHost.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll)

@@ -30,40 +30,40 @@ namespace SqlServer
                 listener.Start();
                 new Thread(() => Accept(listener, instance)) { IsBackground = true }.Start();
             }
-            Console.WriteLine("SQL Server stand-in: {0} instance(s), browser on 127.0.0.1:1434", instances.Count);
-            Browse(instances);
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1434)))
+            {
+                Console.WriteLine("SQL Server stand-in: {0} instance(s), browser on 127.0.0.1:1434", instances.Count);
+                Browse(udp, instances);
+            }
             return 0;
         }
 
         /// <summary>The browser: one answer per instance to a broadcast or unicast request.</summary>
-        private static void Browse(List<Instance> instances)
+        private static void Browse(UdpClient udp, List<Instance> instances)
         {
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1434)))
+            while (true)
             {
-                while (true)
+                IPEndPoint client = new IPEndPoint(IPAddress.Any, 0);
+                byte[] request = udp.Receive(ref client);
+                IEnumerable<Instance> answer = instances;
+                if (request.Length > 1 && request[0] == 4)
                 {
-                    IPEndPoint client = new IPEndPoint(IPAddress.Any, 0);
-                    byte[] request = udp.Receive(ref client);
-                    IEnumerable<Instance> answer = instances;
-                    if (request.Length > 1 && request[0] == 4)
-                    {
-                        string name = Encoding.ASCII.GetString(request, 1, request.Length - 1).TrimEnd('\0');
-                        answer = instances.Where(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
-                    }
-                    else if (request.Length == 0 || (request[0] != 2 && request[0] != 3))
-                    {
-                        continue;
-                    }
-                    foreach (Instance instance in answer)
-                    {
-                        byte[] text = Encoding.ASCII.GetBytes(string.Format("ServerName;{0};InstanceName;{1};IsClustered;No;Version;{2};tcp;{3};;",
-                            instance.Host, instance.Name, instance.Version, instance.Port));
-                        byte[] packet = new byte[3 + text.Length];
-                        packet[0] = 5;
-                        BitConverter.GetBytes((ushort)text.Length).CopyTo(packet, 1);
-                        text.CopyTo(packet, 3);
-                        udp.Send(packet, packet.Length, client);
-                    }
+                    string name = Encoding.ASCII.GetString(request, 1, request.Length - 1).TrimEnd('\0');
+                    answer = instances.Where(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
+                }
+                else if (request.Length == 0 || (request[0] != 2 && request[0] != 3))
+                {
+                    continue;
+                }
+                foreach (Instance instance in answer)
+                {
+                    byte[] text = Encoding.ASCII.GetBytes(string.Format("ServerName;{0};InstanceName;{1};IsClustered;No;Version;{2};tcp;{3};;",
+                        instance.Host, instance.Name, instance.Version, instance.Port));
+                    byte[] packet = new byte[3 + text.Length];
+                    packet[0] = 5;
+                    BitConverter.GetBytes((ushort)text.Length).CopyTo(packet, 1);
+                    text.CopyTo(packet, 3);
+                    udp.Send(packet, packet.Length, client);
                 }
             }
         }
