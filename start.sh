@@ -18,7 +18,8 @@ echo "Stand-in data and registry of this run: $run"
 
 # The SQL Server stand-in serves the tracking page's searches on 127.0.0.1 while the console runs.
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe >"$run/sqlserver.log" 2>&1 &
-trap 'kill $! 2>/dev/null' EXIT
+sql=$!
+trap 'kill $sql 2>/dev/null' EXIT
 
 mono /usr/lib/mono/4.5/installutil.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll >/dev/null
 

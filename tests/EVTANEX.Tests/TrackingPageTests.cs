@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DalroTo.Common.Localization;
+using DalroTo.Common.Tests;
+using DalroTo.VelmeBex.EVTANEX;
+using DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages;
+using Microsoft.ManagementConsole;
+using Microsoft.Win32;
+using Xunit;
+
+namespace EVTANEX.Tests
+{
+    /// <summary>
+    /// The tracking page on the WMI and SQL Server stand-ins, as the sheet joins it.
+    /// </summary>
+    public class TrackingPageTests : IDisposable
+    {
+        private readonly StubData m_Data = new StubData();
+        private readonly MessageRecorder m_Recorder = new MessageRecorder();
+        private readonly SnapInConsole m_Console;
+        private readonly PropertySheet m_Sheet;
+        private readonly PropPageTracking m_Page;
+
+        public TrackingPageTests()
+        {
+            foreach (string product in new[] { "EVTANEX", "TPFMExt", "TPFMSISAPIExtension", "TPView" })
+            {
+                Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\" + product).Close();
+            }
+            // Mono's ErrorProvider refuses the pages' BlinkRate 0, so the directory account page
+            // gets stored values that raise no error mark.
+            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
+            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
+            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
+            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
+            m_Console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
+            m_Sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
+            m_Sheet.Window.Show();
+            m_Page = m_Sheet.Pages.OfType<PropPageTracking>().Single();
+            m_Sheet.SetActivePage(3);
+        }
+
+        public void Dispose()
+        {
+            m_Sheet.Window.Close();
+            m_Recorder.Dispose();
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Dalroto", false);
+            m_Data.Dispose();
+        }
+
+        private T Field<T>(string name)
+        {
+            return MessageRecorder.Field<T>(m_Page.Control, name);
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void StoredConnectionIsShown()
+        {
+            Assert.Equal(@"127.0.0.1\SQLEXPRESS", Field<ComboBox>("COMBO_Server").Text);
+            Assert.Equal("Tracking", Field<ComboBox>("COMBO_Database").Text);
+            Assert.Equal("tracker", Field<TextBox>("TEXTBOX_UserName").Text);
+            Assert.True(Field<RadioButton>("RB_SQLServerAuth").Checked);
+        }
+
+        [Fact]
+        public void SearchFindsServerAndDatabasesAndApplySavesTheConnection()
+        {
+            using (new SqlServerStandIn())
+            {
+                Field<CheckBox>("CB_EnableDBConnect").Checked = true;
+                Field<Button>("BTN_Refresh").PerformClick();
+                WaitFor(() => Field<ComboBox>("COMBO_Server").Items.Count > 0 && Field<Button>("BTN_Refresh").Enabled);
+                Assert.Equal(new object[] { @"127.0.0.1\SQLEXPRESS" }, Field<ComboBox>("COMBO_Server").Items.Cast<object>());
+
+                Field<TextBox>("TEXTBOX_UserName").Text = "tracker";
+                Field<TextBox>("TEXTBOX_Password").Text = "tracker-secret";
+                Field<ComboBox>("COMBO_Server").SelectedIndex = 0;
+                WaitFor(() => Field<ComboBox>("COMBO_Database").Items.Count > 0);
+                Assert.Contains("Accounting", Field<ComboBox>("COMBO_Database").Items.Cast<object>());
+                Field<ComboBox>("COMBO_Database").SelectedItem = "Accounting";
+
+                Assert.True(m_Sheet.ApplyPages(false));
+                string repository = File.ReadAllText(m_Data.File("wmi.xml"));
+                Assert.Contains("Initial Catalog=Accounting", repository);
+                Assert.Contains("<property name=\"DBPassword\">tracker-secret</property>", repository);
+            }
+        }
+
+        [Fact]
+        public void ServerSearchWithoutAnswerLeavesTheListEmpty()
+        {
+            Field<CheckBox>("CB_EnableDBConnect").Checked = true;
+            Field<Button>("BTN_Refresh").PerformClick();
+            WaitFor(() => Field<Button>("BTN_Refresh").Enabled);
+            Assert.Empty(Field<ComboBox>("COMBO_Server").Items);
+        }
+
+        [Fact]
+        public void ApplyRefusesAWrongPortAndAMissingDatabase()
+        {
+            Field<CheckBox>("CB_EnableDBConnect").Checked = true;
+            Field<TextBox>("textBox_TCPPort").Text = "99999";
+            m_Page.Dirty = true;
+            Assert.False(m_Sheet.ApplyPages(false));
+            Assert.Equal(LocalizedResources.GetString("MESSAGE_WRONGPORT"), m_Recorder.Messages.Last());
+
+            Field<TextBox>("textBox_TCPPort").Text = "";
+            Field<ComboBox>("COMBO_Database").Text = "";
+            Assert.False(m_Sheet.ApplyPages(false));
+            Assert.Equal(LocalizedResources.GetString("MESSAGE_EnterDatabaseName"), m_Recorder.Messages.Last());
+        }
+    }
+}
