@@ -4,6 +4,8 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# Mono finds CoCreateInstance of the COM stand-ins in stubs/win32/libole32.so.
+export LD_LIBRARY_PATH="$PWD/stubs/win32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 
 dotnet build DalroTo.sln -nologo -v q || exit 1
 

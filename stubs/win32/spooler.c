@@ -505,10 +505,12 @@ void *GlobalLock(void *memory) { return memory; }
 
 int GlobalUnlock(void *memory) { (void)memory; return 1; }
 
+/* STGMEDIUM as Mono marshals System.Runtime.InteropServices.ComTypes.STGMEDIUM: Mono declares
+   pUnkForRelease first, then tymed and the handle (seen with Marshal.OffsetOf here). */
 typedef struct {
+    void *pUnkForRelease;
     uint32_t tymed;
     void *hGlobal;
-    void *pUnkForRelease;
 } STGMEDIUM;
 
 void ReleaseStgMedium(STGMEDIUM *medium)

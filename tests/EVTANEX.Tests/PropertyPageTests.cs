@@ -7,6 +7,7 @@ using DalroTo.VelmeBex.EVTANEX;
 using DalroTo.VelmeBex.EVTANEX.PropertyPages;
 using Microsoft.ManagementConsole;
 using Microsoft.Win32;
+using System.Windows.Forms;
 using Xunit;
 
 namespace EVTANEX.Tests
@@ -53,7 +54,7 @@ namespace EVTANEX.Tests
 
         private static void Type(System.Windows.Forms.Control control, string field, string text)
         {
-            MessageRecorder.Field<System.Windows.Forms.TextBox>(control, field).Text = text;
+            MessageRecorder.Field<TextBox>(control, field).Text = text;
         }
 
         private static object Value(string key, string name)
@@ -121,6 +122,21 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void BrowseFillsTheNameFromTheObjectPicker()
+        {
+            ObjectPickerStandIn.ComRegistration.Register();
+            PropPageGeneralControl control = (PropPageGeneralControl)Page<PropPageGeneral>().Control;
+            m_Recorder.Dialogs["PickerWindow"] = f =>
+            {
+                ListBox list = f.Controls.OfType<ListBox>().Single();
+                list.SelectedItem = "John Doe";
+                f.AcceptButton.PerformClick();
+            };
+            MessageRecorder.Field<Button>(control, "BTN_Browse").PerformClick();
+            Assert.Equal("jdoe@dalroto.local", MessageRecorder.Field<TextBox>(control, "TB_Name").Text);
+        }
+
+        [Fact]
         public void DirectoryAccountPageWritesTheUrlToFourKeysAndTheAccountToThree()
         {
             PropPageADAMAccount page = Page<PropPageADAMAccount>();
@@ -156,15 +172,15 @@ namespace EVTANEX.Tests
         {
             PropPageAuthMethods page = Page<PropPageAuthMethods>();
             PropPageAuthMethodsControl control = (PropPageAuthMethodsControl)page.Control;
-            MessageRecorder.Field<System.Windows.Forms.CheckBox>(control, "CB_Barcode").Checked = true;
+            MessageRecorder.Field<CheckBox>(control, "CB_Barcode").Checked = true;
             page.Dirty = true;
             Assert.False(m_Sheet.ApplyPages(false));
             Assert.Equal(LocalizedResources.GetString("FAIL_PPServerURLEmpty"), m_Recorder.Messages.Last());
 
-            MessageRecorder.Field<System.Windows.Forms.TextBox>(control, "EDIT_DefaultUserPIN").Text = "1234";
+            MessageRecorder.Field<TextBox>(control, "EDIT_DefaultUserPIN").Text = "1234";
             control.PPServerURL = "https://pp.dalroto.local";
-            MessageRecorder.Field<System.Windows.Forms.TextBox>(control, "EDIT_EMailServerName").Text = "mail.dalroto.local";
-            MessageRecorder.Field<System.Windows.Forms.CheckBox>(control, "CB_ForcePinEntry_asDefault").Checked = true;
+            MessageRecorder.Field<TextBox>(control, "EDIT_EMailServerName").Text = "mail.dalroto.local";
+            MessageRecorder.Field<CheckBox>(control, "CB_ForcePinEntry_asDefault").Checked = true;
             Assert.True(m_Sheet.ApplyPages(false));
             Assert.Equal("1234", Encryption.Decrypt((string)Value("EVTANEX", "DefaultUserPIN")));
             Assert.Equal("1234", Encryption.Decrypt((string)Value("TPFMExt", "DefaultUserPIN")));
