@@ -5,6 +5,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# Mono finds CoCreateInstance of the COM stand-ins in stubs/win32/libole32.so.
+export LD_LIBRARY_PATH="$PWD/stubs/win32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 
 dotnet build DalroTo.sln -nologo -v q >/dev/null
 

@@ -82,6 +82,30 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void NetworkPrintersComeFromThePrinterSearch()
+        {
+            ObjectPickerStandIn.ComRegistration.Register();
+            using (MessageRecorder recorder = new MessageRecorder())
+            {
+                SnapInConsole console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
+                console.Window.Show();
+                recorder.Dialogs["LocalOrNetworkPrinter"] = f =>
+                {
+                    MessageRecorder.Field<RadioButton>(f, "RB_NetworkPrinter").Checked = true;
+                    MessageRecorder.Field<Button>(f, "BTN_Show").PerformClick();
+                };
+                recorder.Dialogs["PickerWindow"] = f =>
+                {
+                    f.Controls.OfType<ListBox>().Single().SelectedItem = "PRINTSRV-Labels";
+                    f.AcceptButton.PerformClick();
+                };
+                ((PPMainControl)console.View.Control).ShowAddDialog();
+                Assert.Equal(new[] { "1", @"\\printsrv.dalroto.local\Labels", "Zebra ZT410", "Shipping", "Label printer" }, Row(Printers(console).Items[0]));
+                Assert.Contains("CN=printsrv-Labels,", File.ReadAllText(m_Data.File("directory.xml")));
+            }
+        }
+
+        [Fact]
         public void AddReportsAPrinterThatIsAlreadyThereWithItsId()
         {
             LdapConnection connection = new LdapConnection("LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV", @"PRINTSRV\adamsvc", Encryption.Encrypt("adam-secret"), "PRINTSRV", null);

@@ -137,6 +137,22 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void BrowseForAUserWithoutUpnTakesTheSidPath()
+        {
+            ObjectPickerStandIn.ComRegistration.Register();
+            PropPageADAMAccountControl control = (PropPageADAMAccountControl)Page<PropPageADAMAccount>().Control;
+            m_Sheet.SetActivePage(1);
+            m_Recorder.Dialogs["PickerWindow"] = f =>
+            {
+                f.Controls.OfType<ListBox>().Single().SelectedItem = "Kim Akers";
+                f.AcceptButton.PerformClick();
+            };
+            MessageRecorder.Field<Button>(control, "BTN_Browse").PerformClick();
+            // Mono cannot map the SID to an account, so the page falls back to the name on this server.
+            Assert.Equal(Environment.MachineName + @"\Kim Akers", MessageRecorder.Field<TextBox>(control, "TB_Name").Text);
+        }
+
+        [Fact]
         public void DirectoryAccountPageWritesTheUrlToFourKeysAndTheAccountToThree()
         {
             PropPageADAMAccount page = Page<PropPageADAMAccount>();
