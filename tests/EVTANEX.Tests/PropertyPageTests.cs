@@ -174,6 +174,25 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void LoadedPasswordAndPinAreNotRewritten()
+        {
+            Registry.LocalMachine.OpenSubKey(@"Software\Dalroto\EVTANEX", true).SetValue("DefaultUserPIN", Encryption.Encrypt("0000"));
+            PropPageADAMAccountControl account = (PropPageADAMAccountControl)Page<PropPageADAMAccount>().Control;
+            PropPageAuthMethodsControl auth = (PropPageAuthMethodsControl)Page<PropPageAuthMethods>().Control;
+            Assert.Null(account.LdapPwd);
+            Assert.Null(auth.DefaultUserPIN);
+
+            Page<PropPageADAMAccount>().Dirty = true;
+            Page<PropPageAuthMethods>().Dirty = true;
+            Assert.True(m_Sheet.ApplyPages(false));
+            Assert.Null(Value("TPFMSMon", "LdapPwd"));
+            Assert.Null(Value("TPFMExt", "DefaultUserPIN"));
+
+            Type(auth, "EDIT_DefaultUserPIN", "4321");
+            Assert.Equal("4321", auth.DefaultUserPIN);
+        }
+
+        [Fact]
         public void DirectoryAccountPageReportsAMissingKey()
         {
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Dalroto\TPFMSMon");

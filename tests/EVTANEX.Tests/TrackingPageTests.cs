@@ -101,6 +101,31 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void ServerAndDatabaseAreReadFromTheConnectionString()
+        {
+            Assert.Equal(new[] { @"SRV\SQL", "Track" }, WMITrackingHelper.ParseServerAndDatabase(@"Data Source=SRV\SQL,1433;Initial Catalog=Track;User ID=u;"));
+            Assert.Equal(new[] { "SRV", null }, WMITrackingHelper.ParseServerAndDatabase("Data Source=SRV;Integrated Security=True"));
+        }
+
+        [Fact]
+        public void SavedConnectionIsShownAgainWithPortAndLogin()
+        {
+            Field<CheckBox>("CB_EnableDBConnect").Checked = true;
+            Field<TextBox>("textBox_TCPPort").Text = "14331";
+            Field<CheckBox>("CB_Encryption").Checked = true;
+            m_Page.Dirty = true;
+            Assert.True(m_Sheet.ApplyPages(false));
+            Assert.Contains(@"127.0.0.1\SQLEXPRESS,14331", File.ReadAllText(m_Data.File("wmi.xml")));
+
+            PropertySheet sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
+            Control page = sheet.Pages.OfType<PropPageTracking>().Single().Control;
+            Assert.Equal("14331", MessageRecorder.Field<TextBox>(page, "textBox_TCPPort").Text);
+            Assert.Equal(@"127.0.0.1\SQLEXPRESS", MessageRecorder.Field<ComboBox>(page, "COMBO_Server").Text);
+            Assert.True(MessageRecorder.Field<CheckBox>(page, "CB_Encryption").Checked);
+            Assert.Equal("tracker", MessageRecorder.Field<TextBox>(page, "TEXTBOX_UserName").Text);
+        }
+
+        [Fact]
         public void ServerSearchWithoutAnswerLeavesTheListEmpty()
         {
             Field<CheckBox>("CB_EnableDBConnect").Checked = true;
