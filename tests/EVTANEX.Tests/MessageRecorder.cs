@@ -20,6 +20,19 @@ namespace EVTANEX.Tests
 
         private readonly HashSet<Form> m_Handled = new HashSet<Form>();
 
+        /// <summary>Every control below a control, depth first.</summary>
+        public static IEnumerable<Control> AllControls(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in AllControls(child))
+                {
+                    yield return grandChild;
+                }
+            }
+        }
+
         /// <summary>A control of a dialog, by its field name.</summary>
         public static T Field<T>(Control form, string name)
         {

@@ -34,16 +34,7 @@ namespace EVTANEX.Tests
 
         private static ListView Printers(SnapInConsole console)
         {
-            return FindAll(console.View.Control).OfType<ListView>().Single(l => l.Columns.Count == 5);
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> FindAll(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in FindAll(child)) yield return grandChild;
-            }
+            return MessageRecorder.AllControls(console.View.Control).OfType<ListView>().Single(l => l.Columns.Count == 5);
         }
 
         private static string[] Row(ListViewItem item)

@@ -32,20 +32,8 @@ namespace EVTANEX.Tests
 
         private static string SettingValue(SnapInConsole console, string settingKey)
         {
-            ListView settings = AllControls(console.View.Control).OfType<ListView>().Single(l => l.Columns.Count == 2);
+            ListView settings = MessageRecorder.AllControls(console.View.Control).OfType<ListView>().Single(l => l.Columns.Count == 2);
             return settings.Items.Cast<ListViewItem>().Single(i => i.Text == LocalizedResources.GetString(settingKey)).SubItems[1].Text;
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in AllControls(child))
-                {
-                    yield return grandChild;
-                }
-            }
         }
 
         [Fact]

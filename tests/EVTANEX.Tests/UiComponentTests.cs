@@ -36,20 +36,11 @@ namespace EVTANEX.Tests
 
                 CollapsiblePanel.Task task = new CollapsiblePanel.Task(null, "Do it", "tag");
                 panel.AddTask(task);
-                TaskItem item = AllControls(panel).OfType<TaskItem>().Single();
+                TaskItem item = MessageRecorder.AllControls(panel).OfType<TaskItem>().Single();
                 typeof(CollapsiblePanel).GetMethod("TaskItem_Clicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, new object[] { item });
                 typeof(CollapsiblePanel).GetMethod("PanelHeader_HelpClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, new object[] { panel });
                 Assert.Same(task, clicked);
                 Assert.Equal("collapsed expanded help ", events);
-            }
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in AllControls(child)) yield return grandChild;
             }
         }
 
