@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Text;
 using Xunit;
 
@@ -71,6 +72,22 @@ namespace DalroTo.Common.Tests
                 File.WriteAllText(scratch.File("abc.txt"), "abc", Encoding.ASCII);
                 Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", SystemHelper.GetSHA1HashFromFileContent(scratch.File("abc.txt")));
                 Assert.Throws<ArgumentNullException>(() => SystemHelper.GetSHA1HashFromFileContent(""));
+            }
+        }
+
+        [Fact]
+        public void FolderAclsCheckTheirArgumentsThenReachThePlatform()
+        {
+            using (var scratch = new ScratchFolder())
+            {
+                var everyone = new List<System.Security.Principal.IdentityReference> { new System.Security.Principal.NTAccount("Everyone") };
+                Assert.Throws<DirectoryNotFoundException>(() => SystemHelper.SetAccessRuleProtection(scratch.File("missing"), true, false));
+                Assert.Throws<ArgumentOutOfRangeException>(() => SystemHelper.SetAccessControls(scratch.Path, new List<System.Security.Principal.IdentityReference>(),
+                    System.Security.AccessControl.FileSystemRights.Read, System.Security.AccessControl.InheritanceFlags.None, System.Security.AccessControl.AccessControlType.Allow));
+                // Mono keeps no Windows ACLs: reading them is not supported on this platform.
+                Assert.Throws<PlatformNotSupportedException>(() => SystemHelper.SetAccessRuleProtection(scratch.Path, true, false));
+                Assert.Throws<PlatformNotSupportedException>(() => SystemHelper.SetAccessControls(scratch.Path, everyone,
+                    System.Security.AccessControl.FileSystemRights.Read, System.Security.AccessControl.InheritanceFlags.None, System.Security.AccessControl.AccessControlType.Allow));
             }
         }
     }

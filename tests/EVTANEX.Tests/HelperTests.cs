@@ -123,6 +123,9 @@ namespace EVTANEX.Tests
                 Assert.True(Winspool.ConnectToPrinterDlg(new System.IntPtr(1), ref info, connected));
                 Assert.Equal("OfficeLaser", connected["share"]);
                 Assert.True(UserenvOperation.RefreshPolicy(true));
+
+                File.WriteAllText(data.File("win32.ini"), File.ReadAllText(data.File("win32.ini")).Replace("share=OfficeLaser", "share=").Replace("share=ReceptionColor", "share="));
+                Assert.False(Winspool.ConnectToPrinterDlg(new System.IntPtr(1), ref info, new Dictionary<string, string>()));
             }
         }
     }

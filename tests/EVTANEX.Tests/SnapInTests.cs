@@ -99,6 +99,24 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void CollapsedPanelsStayCollapsedInTheNextRun()
+        {
+            using (new MessageRecorder())
+            {
+                SnapInConsole console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
+                console.Window.Show();
+                DalroTo.Common.UIComponents.CollapsiblePanel settings = MessageRecorder.AllControls(console.View.Control).OfType<DalroTo.Common.UIComponents.CollapsiblePanel>().Last();
+                settings.ShowAnimation = false;
+                settings.Collapse();
+                console.Window.Close();
+
+                SnapInConsole next = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
+                Assert.Equal(new[] { false, true }, MessageRecorder.AllControls(next.View.Control).OfType<DalroTo.Common.UIComponents.CollapsiblePanel>().Select(p => p.IsCollapsed));
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Dalroto", false);
+            }
+        }
+
+        [Fact]
         public void RegistryCheckFailsWithoutTheProductKey()
         {
             using (MessageRecorder messages = new MessageRecorder())
