@@ -130,6 +130,7 @@ namespace Microsoft.ManagementConsole
             m_Form.Controls.AddRange(new Control[] { m_Tabs, ok, cancel, m_Apply });
             m_Form.CancelButton = cancel;
             m_Tabs.SelectedIndexChanged += delegate { ActivePage.SetActive(); };
+            m_Form.Shown += delegate { ActivePage.SetActive(); };
             UpdateApplyButton();
         }
 
@@ -162,7 +163,6 @@ namespace Microsoft.ManagementConsole
         /// <summary>Shows the sheet until OK or Cancel.</summary>
         public DialogResult Show()
         {
-            m_Form.Shown += delegate { ActivePage.SetActive(); };
             return m_Form.ShowDialog();
         }
 

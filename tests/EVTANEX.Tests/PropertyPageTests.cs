@@ -74,6 +74,23 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void NodeChoosesTheFirstActivePageAndTheApplyState()
+        {
+            PPViewNode node = (PPViewNode)m_Console.View.ScopeNode;
+            node.SetActivePage(2);
+            node.EnableApplyButton(true);
+            PropertySheet sheet = node.CreatePropertySheet("Properties");
+            sheet.Window.Show();
+            Application.DoEvents();
+            Assert.IsType<PropPageAuthMethods>(sheet.ActivePage);
+            Assert.True(sheet.ApplyEnabled);
+            sheet.SetActivePage(1);
+            sheet.SetActivePage(0);
+            Assert.IsType<PropPageGeneral>(sheet.ActivePage);
+            sheet.Window.Close();
+        }
+
+        [Fact]
         public void GeneralPageSavesJobFolderAccountAndAgeAndConfiguresThePorts()
         {
             PropPageGeneral page = Page<PropPageGeneral>();
