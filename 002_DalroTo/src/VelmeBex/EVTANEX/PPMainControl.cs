@@ -591,7 +591,7 @@ namespace DalroTo.VelmeBex.EVTANEX
             catch (Exception ex)
             {
                 logger.Error("EVTANEX ReadPrinters: {0}", ex);
-                data.Errors.Add(LocalizedResources.GetString("FAIL_ConnectADAM") + Environment.NewLine + (ex == null ? string.Empty : ex.Message));
+                data.Errors.Add(LocalizedResources.GetString("FAIL_ConnectADAM") + Environment.NewLine + ex.Message);
                 return;
             }
             finally
