@@ -1,10 +1,10 @@
 // Stand-in for the Windows picker dialogs: a small window listing directory objects to choose.
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using DalroTo.StandIns;
 
 namespace ObjectPickerStandIn
 {
@@ -19,8 +19,7 @@ namespace ObjectPickerStandIn
         /// <summary>The entries of the given classes in directory.xml of the stand-ins' data folder.</summary>
         public static List<DirectoryObject> Load(params string[] classes)
         {
-            string folder = System.Environment.GetEnvironmentVariable("DALROTO_STUB_DATA");
-            XDocument store = XDocument.Load(Path.Combine(string.IsNullOrEmpty(folder) ? Path.Combine("stubs", "data") : folder, "directory.xml"));
+            XDocument store = XDocument.Load(StubDataFile.PathOf("directory.xml"));
             return store.Root.Elements("entry")
                 .Where(e => classes.Contains((string)e.Attribute("class"), System.StringComparer.OrdinalIgnoreCase))
                 .Select(e => new DirectoryObject

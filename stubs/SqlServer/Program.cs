@@ -13,6 +13,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
+using DalroTo.StandIns;
 
 namespace SqlServer
 {
@@ -20,8 +21,7 @@ namespace SqlServer
     {
         public static int Main(string[] args)
         {
-            string folder = Environment.GetEnvironmentVariable("DALROTO_STUB_DATA");
-            XElement data = XDocument.Load(Path.Combine(string.IsNullOrEmpty(folder) ? Path.Combine("stubs", "data") : folder, "sqlserver.xml")).Root;
+            XElement data = XDocument.Load(StubDataFile.PathOf("sqlserver.xml")).Root;
             List<Instance> instances = data.Elements("instance").Select(i => new Instance(i, (string)data.Attribute("host"))).ToList();
 
             foreach (Instance instance in instances)

@@ -2,12 +2,12 @@
 // (DALROTO_STUB_DATA, default stubs/data) with its entries, bind accounts and domain.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
+using DalroTo.StandIns;
 
 namespace System.DirectoryServices
 {
@@ -17,29 +17,9 @@ namespace System.DirectoryServices
         public const int E_NO_SUCH_OBJECT = unchecked((int)0x80072030);
         public const int E_LOGON_FAILURE = unchecked((int)0x8007052E);
 
-        private static readonly object m_Lock = new object();
-
-        private static string FileName
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("DALROTO_STUB_DATA");
-                return Path.Combine(string.IsNullOrEmpty(folder) ? Path.Combine("stubs", "data") : folder, "directory.xml");
-            }
-        }
-
         public static T Use<T>(Func<XDocument, T> action, bool save)
         {
-            lock (m_Lock)
-            {
-                XDocument document = XDocument.Load(FileName);
-                T result = action(document);
-                if (save)
-                {
-                    document.Save(FileName);
-                }
-                return result;
-            }
+            return StubDataFile.Use("directory.xml", action, save);
         }
 
         public static bool SameDn(string a, string b)

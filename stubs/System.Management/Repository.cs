@@ -3,38 +3,18 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using DalroTo.StandIns;
 
 namespace System.Management
 {
     internal static class Repository
     {
-        private static readonly object m_Lock = new object();
-
-        public static string FileName
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("DALROTO_STUB_DATA");
-                return Path.Combine(string.IsNullOrEmpty(folder) ? Path.Combine("stubs", "data") : folder, "wmi.xml");
-            }
-        }
-
         /// <summary>Runs an action on the loaded repository; saves it when the action asks to.</summary>
         public static T Use<T>(Func<XDocument, T> action, bool save)
         {
-            lock (m_Lock)
-            {
-                XDocument document = XDocument.Load(FileName);
-                T result = action(document);
-                if (save)
-                {
-                    document.Save(FileName);
-                }
-                return result;
-            }
+            return StubDataFile.Use("wmi.xml", action, save);
         }
 
         public static XElement FindNamespace(XDocument document, string wmiNamespace)
