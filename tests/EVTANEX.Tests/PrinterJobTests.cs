@@ -20,10 +20,7 @@ namespace EVTANEX.Tests
 
         public PrinterJobTests()
         {
-            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
-            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
-            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
-            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
+            TestRegistry.StoreDirectoryAccount().Close();
         }
 
         public void Dispose()

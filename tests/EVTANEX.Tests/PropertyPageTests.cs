@@ -24,16 +24,10 @@ namespace EVTANEX.Tests
 
         public PropertyPageTests()
         {
-            foreach (string product in new[] { "TPFMExt", "TPFMSISAPIExtension", "TPFMSMon", "TPView", @"EVTANEX\BarCodeScan", @"EVTANEX\SeccOS", @"TPFMExt\BarCodeScan" })
-            {
-                Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\" + product).Close();
-            }
-            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
+            TestRegistry.CreateProductKeys("TPFMExt", "TPFMSISAPIExtension", "TPFMSMon", "TPView", @"EVTANEX\BarCodeScan", @"EVTANEX\SeccOS", @"TPFMExt\BarCodeScan");
+            RegistryKey key = TestRegistry.StoreDirectoryAccount();
             key.SetValue("JobPath", m_Data.Folder);
             key.SetValue("IISAuthUser", @"PRINTSRV\ppweb");
-            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
-            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
-            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
             m_Console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
             m_Sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
             m_Sheet.Window.Show();

@@ -26,16 +26,10 @@ namespace EVTANEX.Tests
 
         public TrackingPageTests()
         {
-            foreach (string product in new[] { "EVTANEX", "TPFMExt", "TPFMSISAPIExtension", "TPView" })
-            {
-                Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\" + product).Close();
-            }
+            TestRegistry.CreateProductKeys("TPFMExt", "TPFMSISAPIExtension", "TPView");
             // Mono's ErrorProvider refuses the pages' BlinkRate 0, so the directory account page
             // gets stored values that raise no error mark.
-            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
-            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
-            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
-            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
+            TestRegistry.StoreDirectoryAccount().Close();
             m_Console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
             m_Sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
             m_Sheet.Window.Show();

@@ -1,0 +1,29 @@
+using DalroTo.VelmeBex.EVTANEX;
+using Microsoft.Win32;
+
+namespace EVTANEX.Tests
+{
+    /// <summary>
+    /// The product keys the tests start from, in the scratch registry of the test run.
+    /// </summary>
+    public static class TestRegistry
+    {
+        public static void CreateProductKeys(params string[] products)
+        {
+            foreach (string product in products)
+            {
+                Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\" + product).Close();
+            }
+        }
+
+        /// <summary>The EVTANEX key with the sample directory's URL and account.</summary>
+        public static RegistryKey StoreDirectoryAccount()
+        {
+            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
+            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
+            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
+            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
+            return key;
+        }
+    }
+}
