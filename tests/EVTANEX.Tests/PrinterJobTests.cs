@@ -136,20 +136,39 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheCheckedPrinters()
+        public void DeleteRemovesTheCheckedRowsPrinterWhenIdsSortAsText()
         {
             using (MessageRecorder recorder = new MessageRecorder())
             {
                 SnapInConsole console = AddLocalPrinters(recorder, 0, 1, 2);
+                PPMainControl control = (PPMainControl)console.View.Control;
+                Printers(console).Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "Reception Color").Selected = true;
+                Label name = null;
+                recorder.Dialogs["PrinterIDControl"] = f =>
+                {
+                    name = MessageRecorder.Field<Label>(f, "LBL_PrinterName");
+                    MessageRecorder.Field<TextBox>(f, "TB_PrinterID").Text = "10";
+                    MessageRecorder.Field<Button>(f, "BTN_OK").PerformClick();
+                };
+                control.ShowChangeID();
+                Assert.Equal("Reception Color", name.Text);
+                Assert.True(name.Height >= name.PreferredHeight);
+
+                string[] ids = null;
+                bool oneRowEach = false;
                 recorder.Dialogs["DeletePrinterDialog"] = f =>
                 {
                     ListView list = MessageRecorder.Field<ListView>(f, "listView1");
-                    list.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "Plotter A0").Checked = true;
+                    ids = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                    oneRowEach = list.Items.Cast<ListViewItem>().All(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().All(s => s.Bounds.Y == i.Bounds.Y));
+                    list.Items.Cast<ListViewItem>().Single(i => i.Text == "10").Checked = true;
                     MessageRecorder.Field<Button>(f, "BTN_Ok").PerformClick();
                 };
-                ((PPMainControl)console.View.Control).ShowDeleteDialog();
-                Assert.Equal(new[] { "Office Laser", "Reception Color" }, Printers(console).Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
-                Assert.DoesNotContain("Plotter A0", File.ReadAllText(m_Data.File("directory.xml")));
+                control.ShowDeleteDialog();
+                Assert.Equal(new[] { "1", "10", "2" }, ids);
+                Assert.True(oneRowEach);
+                Assert.Equal(new[] { "Office Laser", "Plotter A0" }, Printers(console).Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+                Assert.DoesNotContain("Reception Color", File.ReadAllText(m_Data.File("directory.xml")));
             }
         }
 

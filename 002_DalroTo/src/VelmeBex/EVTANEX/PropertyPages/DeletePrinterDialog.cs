@@ -51,11 +51,14 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
 
             foreach (ListViewItem item in collItems)
             {
-                // Each item is cloned because a ListViewItem can belong to only one ListView;
-                // checking and sorting here leave the caller's items untouched.
-                object copy = item.Clone();
+                // Each item is copied because a ListViewItem can belong to only one ListView;
+                // checking and sorting here leave the caller's items untouched. The copy is made
+                // from the texts: Mono draws the subitems of a cloned item on the original's row.
+                string[] copy = new string[item.SubItems.Count];
+                for (int i = 0; i < copy.Length; i++)
+                    copy[i] = item.SubItems[i].Text;
 
-                listView1.Items.Add((ListViewItem)copy);
+                listView1.Items.Add(new ListViewItem(copy));
             }
 
             m_LdapConnection        = ldapConnection;

@@ -275,7 +275,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
             resources.ApplyResources(this.LBL_PrinterName, "LBL_PrinterName");
             this.LBL_PrinterName.AutoEllipsis = true;
             this.LBL_PrinterName.Font = null;
-            this.LBL_PrinterName.MaximumSize = new System.Drawing.Size(240, 13);
+            this.LBL_PrinterName.MaximumSize = new System.Drawing.Size(240, 0);
             this.LBL_PrinterName.Name = "LBL_PrinterName";
             // 
             // fileSystemWatcher1
