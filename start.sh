@@ -25,5 +25,7 @@ trap 'kill $sql 2>/dev/null' EXIT
 
 mono /usr/lib/mono/4.5/installutil.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll >/dev/null
 
-host=(mono stubs/ConsoleHost/bin/Debug/net48/ConsoleHost.exe 002_DalroTo/bin/Debug/net48/EVTANEX.dll)
+# The console runs in the run's folder, so relative paths (e.g. the sample job folder C:\PrintJobs) land there.
+host=(mono "$PWD/stubs/ConsoleHost/bin/Debug/net48/ConsoleHost.exe" "$PWD/002_DalroTo/bin/Debug/net48/EVTANEX.dll")
+cd "$run"
 if [ -n "${DISPLAY:-}" ]; then "${host[@]}"; else xvfb-run -a "${host[@]}"; fi

@@ -16,14 +16,19 @@ namespace DalroTo.Common.Tests
 
         public StubData()
         {
-            string source = Path.Combine(FindRepositoryRoot(), "stubs", "data");
+            CopyFolder(Path.Combine(FindRepositoryRoot(), "stubs", "data"), m_Scratch.Path);
+            Environment.SetEnvironmentVariable("DALROTO_STUB_DATA", m_Scratch.Path);
+        }
+
+        /// <summary>Copies the files below source to the same places below target.</summary>
+        public static void CopyFolder(string source, string target)
+        {
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
-                string target = Path.Combine(m_Scratch.Path, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                System.IO.File.Copy(file, target);
+                string copy = Path.Combine(target, file.Substring(source.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                System.IO.File.Copy(file, copy, true);
             }
-            Environment.SetEnvironmentVariable("DALROTO_STUB_DATA", m_Scratch.Path);
         }
 
         public string Folder { get { return m_Scratch.Path; } }

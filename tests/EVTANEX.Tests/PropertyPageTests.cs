@@ -24,10 +24,9 @@ namespace EVTANEX.Tests
 
         public PropertyPageTests()
         {
-            TestRegistry.CreateProductKeys("TPFMExt", "TPFMSISAPIExtension", "TPFMSMon", "TPView", @"EVTANEX\BarCodeScan", @"EVTANEX\SeccOS", @"TPFMExt\BarCodeScan");
-            RegistryKey key = TestRegistry.StoreDirectoryAccount();
-            key.SetValue("JobPath", m_Data.Folder);
-            key.SetValue("IISAuthUser", @"PRINTSRV\ppweb");
+            TestRegistry.CopySample();
+            TestRegistry.CreateProductKeys("TPFMExt", "TPFMSISAPIExtension", "TPFMSMon", "TPView");
+            Registry.LocalMachine.OpenSubKey(@"Software\Dalroto\EVTANEX", true).SetValue("JobPath", m_Data.Folder);
             m_Console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
             m_Sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
             m_Sheet.Window.Show();
@@ -204,6 +203,22 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
+        public void DirectoryAccountPageMarksAStoredEmptyNameAndRefusesToSaveIt()
+        {
+            Registry.LocalMachine.OpenSubKey(@"Software\Dalroto\EVTANEX", true).SetValue("LdapUser", "");
+            PropertySheet sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
+            sheet.Window.Show();
+            PropPageADAMAccount page = sheet.Pages.OfType<PropPageADAMAccount>().Single();
+            PropPageADAMAccountControl control = (PropPageADAMAccountControl)page.Control;
+            ErrorProvider mark = MessageRecorder.Field<ErrorProvider>(control, "errorProvider1");
+            Assert.Equal(LocalizedResources.GetString("FAIL_InvalidNameFormat"), mark.GetError(MessageRecorder.Field<TextBox>(control, "TB_Name")));
+            page.Dirty = true;
+            Assert.False(sheet.ApplyPages(false));
+            Assert.Equal(LocalizedResources.GetString("FAIL_IncorrectUserNameFormat"), m_Recorder.Messages.Last());
+            sheet.Window.Close();
+        }
+
+        [Fact]
         public void DirectoryAccountPageReportsAMissingKey()
         {
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Dalroto\TPFMSMon");
@@ -214,7 +229,7 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
-        public void AuthenticationPageStoresPinBarcodeAndServerUrl()
+        public void AuthenticationPageStoresPinBarcodeSeccOsAndServerUrl()
         {
             PropPageAuthMethods page = Page<PropPageAuthMethods>();
             PropPageAuthMethodsControl control = (PropPageAuthMethodsControl)page.Control;
@@ -227,11 +242,16 @@ namespace EVTANEX.Tests
             control.PPServerURL = "https://pp.dalroto.local";
             MessageRecorder.Field<TextBox>(control, "EDIT_EMailServerName").Text = "mail.dalroto.local";
             MessageRecorder.Field<CheckBox>(control, "CB_ForcePinEntry_asDefault").Checked = true;
+            MessageRecorder.Field<CheckBox>(control, "CB_SecOS").Checked = true;
             Assert.True(m_Sheet.ApplyPages(false));
             Assert.Equal("1234", Encryption.Decrypt((string)Value("EVTANEX", "DefaultUserPIN")));
             Assert.Equal("1234", Encryption.Decrypt((string)Value("TPFMExt", "DefaultUserPIN")));
             Assert.Equal(1, Value(@"EVTANEX\BarCodeScan", "Activate"));
+            Assert.Equal(1, Value(@"TPFMExt\BarCodeScan", "ForcePinEntry"));
             Assert.Equal("mail.dalroto.local", Value(@"TPFMExt\BarCodeScan", "Mailserver"));
+            Assert.Equal(1, Value(@"TPFMExt\SeccOS", "Activate"));
+            ListView settings = MessageRecorder.Field<ListView>(m_Console.View.Control, "m_ListSettings");
+            Assert.Equal(new[] { "Activated", "mail.dalroto.local", "Activated" }, settings.Items.Cast<ListViewItem>().Skip(8).Take(3).Select(i => i.SubItems[1].Text));
             Assert.Contains("<property name=\"DalroTo-fmpPPServerURL\">https://pp.dalroto.local</property>", File.ReadAllText(m_Data.File("directory.xml")));
         }
     }

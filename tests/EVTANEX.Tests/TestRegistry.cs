@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using DalroTo.Common.Tests;
 using DalroTo.VelmeBex.EVTANEX;
 using Microsoft.Win32;
 
@@ -14,6 +17,15 @@ namespace EVTANEX.Tests
             {
                 Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\" + product).Close();
             }
+        }
+
+        /// <summary>
+        /// The sample machine registry (stubs/data/registry) put into the test run's registry, as
+        /// start.sh gives it to the console.
+        /// </summary>
+        public static void CopySample()
+        {
+            StubData.CopyFolder(Path.Combine(StubData.FindRepositoryRoot(), "stubs", "data", "registry"), Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"));
         }
 
         /// <summary>The EVTANEX key with the sample directory's URL and account.</summary>

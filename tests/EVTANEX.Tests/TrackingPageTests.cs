@@ -27,9 +27,6 @@ namespace EVTANEX.Tests
         public TrackingPageTests()
         {
             TestRegistry.CreateProductKeys("TPFMExt", "TPFMSISAPIExtension", "TPView");
-            // Mono's ErrorProvider refuses the pages' BlinkRate 0, so the directory account page
-            // gets stored values that raise no error mark.
-            TestRegistry.StoreDirectoryAccount().Close();
             m_Console = new SnapInConsole(typeof(PPSnapIn).Assembly.Location);
             m_Sheet = m_Console.View.ScopeNode.CreatePropertySheet("Properties");
             m_Sheet.Window.Show();

@@ -104,7 +104,6 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
             // 
             // errorProvider1
             // 
-            this.errorProvider1.BlinkRate = 0;
             this.errorProvider1.BlinkStyle = System.Windows.Forms.ErrorBlinkStyle.NeverBlink;
             this.errorProvider1.ContainerControl = this;
             // 
