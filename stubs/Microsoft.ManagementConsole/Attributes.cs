@@ -14,7 +14,6 @@ namespace Microsoft.ManagementConsole
         public Guid Guid { get; private set; }
         public string DisplayName { get; set; }
         public string Vendor { get; set; }
-        public string Description { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -14,7 +14,6 @@ namespace Microsoft.ManagementConsole.Advanced
         public string Caption { get; set; }
         public MessageBoxButtons Buttons { get; set; }
         public MessageBoxIcon Icon { get; set; }
-        public MessageBoxDefaultButton DefaultButton { get; set; }
     }
 }
 
@@ -63,15 +62,10 @@ namespace Microsoft.ManagementConsole
             return OnApply();
         }
 
-        protected virtual void OnCancel()
-        {
-        }
-
         internal void Initialize() { OnInitialize(); }
         internal void SetActive() { OnSetActive(); }
         internal bool Apply() { return OnApply(); }
         internal bool OK() { return OnOK(); }
-        internal void Cancel() { OnCancel(); }
     }
 
     public class PropertyPageCollection : List<PropertyPage>
@@ -122,7 +116,7 @@ namespace Microsoft.ManagementConsole
             Button cancel = new Button();
             cancel.Text = "Cancel";
             cancel.SetBounds(267, 466, 75, 25);
-            cancel.Click += delegate { m_Pages.ForEach(p => p.Cancel()); m_Form.DialogResult = DialogResult.Cancel; };
+            cancel.Click += delegate { m_Form.DialogResult = DialogResult.Cancel; };
             m_Apply.Text = "Apply";
             m_Apply.SetBounds(348, 466, 75, 25);
             m_Apply.Click += delegate { ApplyPages(false); };
@@ -157,7 +151,7 @@ namespace Microsoft.ManagementConsole
 
         public DialogResult ShowDialog(MessageBoxParameters parameters)
         {
-            return MessageBox.Show(parameters.Text, parameters.Caption, parameters.Buttons, parameters.Icon, parameters.DefaultButton);
+            return MessageBox.Show(parameters.Text, parameters.Caption, parameters.Buttons, parameters.Icon);
         }
 
         /// <summary>Shows the sheet until OK or Cancel.</summary>

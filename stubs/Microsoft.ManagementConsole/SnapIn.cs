@@ -10,14 +10,7 @@ namespace Microsoft.ManagementConsole
     [Flags]
     public enum StandardVerbs
     {
-        None = 0,
         Refresh = 1,
-        Properties = 2,
-        Delete = 4,
-        Rename = 8,
-        Copy = 16,
-        Paste = 32,
-        Print = 64,
     }
 
     /// <summary>Reports on an operation the console waits for.</summary>
@@ -36,13 +29,6 @@ namespace Microsoft.ManagementConsole
         private readonly List<Image> m_Images = new List<Image>();
 
         public int Count { get { return m_Images.Count; } }
-
-        public Image this[int index] { get { return m_Images[index]; } }
-
-        public void Add(Image image)
-        {
-            m_Images.Add(image);
-        }
 
         public void Add(Icon icon)
         {
@@ -84,16 +70,9 @@ namespace Microsoft.ManagementConsole
     {
         private readonly ViewDescriptionCollection m_ViewDescriptions = new ViewDescriptionCollection();
 
-        public ScopeNode()
-        {
-        }
-
         public ScopeNode(bool hideExpandIcon)
         {
-            HideExpandIcon = hideExpandIcon;
         }
-
-        public bool HideExpandIcon { get; private set; }
 
         public string DisplayName { get; set; }
 
@@ -146,10 +125,6 @@ namespace Microsoft.ManagementConsole
 
     public class Action : ActionsPaneExtendedItem
     {
-        public Action()
-        {
-        }
-
         public Action(string displayName, string description, int imageIndex)
         {
             DisplayName = displayName;

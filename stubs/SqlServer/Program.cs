@@ -38,7 +38,7 @@ namespace SqlServer
             return 0;
         }
 
-        /// <summary>The browser: one answer per instance to a broadcast or unicast request.</summary>
+        /// <summary>The browser: one answer per instance to a list request (2), one to a request naming an instance (4).</summary>
         private static void Browse(UdpClient udp, List<Instance> instances)
         {
             while (true)
@@ -51,7 +51,7 @@ namespace SqlServer
                     string name = Encoding.ASCII.GetString(request, 1, request.Length - 1).TrimEnd('\0');
                     answer = instances.Where(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
                 }
-                else if (request.Length == 0 || (request[0] != 2 && request[0] != 3))
+                else if (request.Length == 0 || request[0] != 2)
                 {
                     continue;
                 }

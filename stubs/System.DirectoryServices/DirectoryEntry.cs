@@ -14,10 +14,6 @@ namespace System.DirectoryServices
         private readonly string m_SchemaClassName;
         private bool m_IsNew;
 
-        public DirectoryEntry()
-        {
-        }
-
         public DirectoryEntry(string path)
         {
             Path = path;
@@ -45,16 +41,6 @@ namespace System.DirectoryServices
         internal string Dn
         {
             get { return Store.DnOfPath(Path); }
-        }
-
-        public string Name
-        {
-            get
-            {
-                string dn = Dn;
-                string parent = Store.ParentDn(dn);
-                return parent.Length == 0 ? dn : dn.Substring(0, dn.Length - parent.Length).TrimEnd(' ', ',');
-            }
         }
 
         /// <summary>Binds and looks the entry up; fails as the directory does.</summary>
@@ -219,11 +205,6 @@ namespace System.DirectoryServices
         internal PropertyValueCollection(List<object> values)
         {
             m_Values = values;
-        }
-
-        public int Count
-        {
-            get { return m_Values.Count; }
         }
 
         public object this[int index]

@@ -21,7 +21,7 @@ namespace System.DirectoryServices
             Filter = "(objectClass=*)";
         }
 
-        public DirectoryEntry SearchRoot { get; set; }
+        internal DirectoryEntry SearchRoot { get; private set; }
         public string Filter { get; set; }
         public int PageSize { get; set; }
 
@@ -63,11 +63,6 @@ namespace System.DirectoryServices
         internal SearchResult(DirectoryEntry entry)
         {
             m_Entry = entry;
-        }
-
-        public string Path
-        {
-            get { return m_Entry.Path; }
         }
 
         public DirectoryEntry GetDirectoryEntry()

@@ -10,31 +10,15 @@ using System.Xml.Linq;
 
 namespace System.Management
 {
-    public enum ManagementStatus
-    {
-        NoError = 0,
-        Failed = -2147217407,
-        NotFound = -2147217406,
-        InvalidClass = -2147217392,
-        InvalidQuery = -2147217385,
-        InvalidMethod = -2147217363,
-        InvalidNamespace = -2147217394,
-    }
-
     public class ManagementException : SystemException
     {
-        public ManagementException(ManagementStatus errorCode, string message)
+        public ManagementException(string message)
             : base(message)
         {
-            ErrorCode = errorCode;
         }
-
-        public ManagementStatus ErrorCode { get; private set; }
     }
 
     public enum ImpersonationLevel { Default, Anonymous, Identify, Impersonate, Delegate }
-
-    public enum AuthenticationLevel { Default, None, Connect, Call, Packet, PacketIntegrity, PacketPrivacy, Unchanged }
 
     public class ManagementNamedValueCollection : Dictionary<string, object>
     {
@@ -45,7 +29,6 @@ namespace System.Management
         public string Username { get; set; }
         public string Password { get; set; }
         public ImpersonationLevel Impersonation { get; set; }
-        public AuthenticationLevel Authentication { get; set; }
         public bool EnablePrivileges { get; set; }
         public ManagementNamedValueCollection Context { get; set; }
     }
@@ -63,15 +46,10 @@ namespace System.Management
     /// <summary>A WMI path: \\server\namespace:Class.Key='value', each part optional.</summary>
     public class ManagementPath
     {
-        public ManagementPath()
+        public ManagementPath(string path)
         {
             NamespacePath = string.Empty;
             ClassName = string.Empty;
-        }
-
-        public ManagementPath(string path)
-            : this()
-        {
             string rest = path ?? string.Empty;
             if (rest.StartsWith(@"\\"))
             {
@@ -93,8 +71,8 @@ namespace System.Management
             }
         }
 
-        public string Server { get; set; }
-        public string NamespacePath { get; set; }
+        internal string Server { get; private set; }
+        internal string NamespacePath { get; private set; }
         public string ClassName { get; set; }
         internal string KeyName { get; private set; }
         internal string KeyValue { get; private set; }
@@ -135,12 +113,9 @@ namespace System.Management
         public ManagementScope(ManagementPath path, ConnectionOptions options)
         {
             Path = path;
-            Options = options;
         }
 
         public ManagementPath Path { get; set; }
-        public ConnectionOptions Options { get; set; }
-        public bool IsConnected { get; private set; }
 
         internal string Namespace
         {
@@ -151,22 +126,17 @@ namespace System.Management
         public void Connect()
         {
             Repository.Use(d => Repository.FindNamespace(d, Namespace), false);
-            IsConnected = true;
         }
     }
 
     public class ObjectQuery
     {
-        public ObjectQuery()
-        {
-        }
-
         public ObjectQuery(string query)
         {
             QueryString = query;
         }
 
-        public string QueryString { get; set; }
+        internal string QueryString { get; private set; }
     }
 
     /// <summary>A set of named values: an instance's properties or a method's parameters.</summary>
@@ -194,7 +164,7 @@ namespace System.Management
             object value;
             if (!Properties.TryGetValue(propertyName, out value))
             {
-                throw new ManagementException(ManagementStatus.NotFound, "Not found: " + propertyName);
+                throw new ManagementException("Not found: " + propertyName);
             }
             return value;
         }
@@ -273,7 +243,7 @@ namespace System.Management
         {
             if (m_Path == null || m_Path.KeyName == null)
             {
-                throw new ManagementException(ManagementStatus.InvalidMethod, "The path names no instance.");
+                throw new ManagementException("The path names no instance.");
             }
             Repository.Use(d =>
             {
@@ -290,7 +260,7 @@ namespace System.Management
                         return true;
                     }
                 }
-                throw new ManagementException(ManagementStatus.NotFound, "Not found: " + m_Path.Path + "." + m_Path.KeyName + "=" + m_Path.KeyValue);
+                throw new ManagementException("Not found: " + m_Path.Path + "." + m_Path.KeyName + "=" + m_Path.KeyValue);
             }, false);
         }
 
@@ -328,11 +298,6 @@ namespace System.Management
     {
         public ManagementClass(ManagementPath path)
             : base(null, path)
-        {
-        }
-
-        public ManagementClass(string path)
-            : base(null, new ManagementPath(path))
         {
         }
 
@@ -386,11 +351,6 @@ namespace System.Management
     {
         private readonly ManagementScope m_Scope;
         private readonly ObjectQuery m_Query;
-
-        public ManagementObjectSearcher(string query)
-            : this(new ManagementScope(), new ObjectQuery(query))
-        {
-        }
 
         public ManagementObjectSearcher(ObjectQuery query)
             : this(new ManagementScope(), query)

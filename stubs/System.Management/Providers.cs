@@ -25,7 +25,7 @@ namespace System.Management
             string[] methods;
             if (!m_Methods.TryGetValue(className ?? string.Empty, out methods) || !methods.Contains(methodName, StringComparer.OrdinalIgnoreCase))
             {
-                throw new ManagementException(ManagementStatus.InvalidMethod, "Invalid method " + className + "." + methodName);
+                throw new ManagementException("Invalid method " + className + "." + methodName);
             }
         }
 
@@ -43,7 +43,7 @@ namespace System.Management
                 outParameters["returnValue"] = Registry(methodName, inParameters.m_Properties, outParameters);
                 return outParameters;
             }
-            throw new ManagementException(ManagementStatus.InvalidMethod, "Method " + methodName + " needs an instance.");
+            throw new ManagementException("Method " + methodName + " needs an instance.");
         }
 
         public static ManagementBaseObject InvokeInstance(ManagementObject instance, string methodName, ManagementBaseObject inParameters)

@@ -22,7 +22,7 @@ namespace System.Management
             XElement element = document.Root.Elements("namespace").FirstOrDefault(n => Same((string)n.Attribute("name"), wmiNamespace));
             if (element == null)
             {
-                throw new ManagementException(ManagementStatus.InvalidNamespace, "Invalid namespace " + wmiNamespace);
+                throw new ManagementException("Invalid namespace " + wmiNamespace);
             }
             return element;
         }
@@ -32,7 +32,7 @@ namespace System.Management
             XElement element = FindNamespace(document, wmiNamespace).Elements("class").FirstOrDefault(c => Same((string)c.Attribute("name"), className));
             if (element == null)
             {
-                throw new ManagementException(ManagementStatus.InvalidClass, "Invalid class " + className);
+                throw new ManagementException("Invalid class " + className);
             }
             return element;
         }

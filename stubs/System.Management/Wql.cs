@@ -18,7 +18,7 @@ namespace System.Management
             Match select = m_Select.Match(query ?? string.Empty);
             if (!select.Success)
             {
-                throw new ManagementException(ManagementStatus.InvalidQuery, "Invalid query " + query);
+                throw new ManagementException("Invalid query " + query);
             }
             List<KeyValuePair<string, string>> conditions = new List<KeyValuePair<string, string>>();
             string where = select.Groups[2].Value.Trim();
@@ -28,7 +28,7 @@ namespace System.Management
                 Match condition = m_Condition.Match(where, position);
                 if (!condition.Success)
                 {
-                    throw new ManagementException(ManagementStatus.InvalidQuery, "Invalid query " + query);
+                    throw new ManagementException("Invalid query " + query);
                 }
                 conditions.Add(new KeyValuePair<string, string>(condition.Groups[1].Value, Unquote(condition.Groups[2].Value)));
                 position = condition.Index + condition.Length;

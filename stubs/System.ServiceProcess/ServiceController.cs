@@ -15,8 +15,6 @@ namespace System.ServiceProcess
         StopPending = 3,
         Running = 4,
         ContinuePending = 5,
-        PausePending = 6,
-        Paused = 7,
     }
 
     public class TimeoutException : SystemException
@@ -59,7 +57,7 @@ namespace System.ServiceProcess
             get
             {
                 List<ServiceController> dependents = new List<ServiceController>();
-                foreach (ManagementObject service in new ManagementClass(@"\\.\root\cimv2:Win32_Service").GetInstances())
+                foreach (ManagementObject service in new ManagementClass(new ManagementPath(@"\\.\root\cimv2:Win32_Service")).GetInstances())
                 {
                     string[] dependencies = service.GetPropertyValueOrDefault("ServiceDependencies") as string[];
                     if (dependencies != null && dependencies.Contains(ServiceName, StringComparer.OrdinalIgnoreCase))
@@ -82,8 +80,16 @@ namespace System.ServiceProcess
             Invoke("StartService");
         }
 
+        /// <summary>Stops the running services that depend on this one first.</summary>
         public void Stop()
         {
+            foreach (ServiceController dependent in DependentServices)
+            {
+                if (dependent.Status != ServiceControllerStatus.Stopped)
+                {
+                    dependent.Stop();
+                }
+            }
             Invoke("StopService");
         }
 
@@ -100,15 +106,6 @@ namespace System.ServiceProcess
                 Thread.Sleep(250);
                 Refresh();
             }
-        }
-
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
-        {
-            WaitForStatus(desiredStatus, TimeSpan.MaxValue);
-        }
-
-        public void Close()
-        {
         }
 
         public void Dispose()

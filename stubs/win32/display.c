@@ -5,7 +5,6 @@
  * the standard 96 DPI.
  */
 
-#define LOGPIXELSX 88
 #define LOGPIXELSY 90
 
 void *GetDesktopWindow(void) { return (void *)1; }
@@ -17,6 +16,6 @@ int ReleaseDC(void *hwnd, void *hdc) { (void)hwnd; return hdc != 0; }
 int GetDeviceCaps(void *hdc, int index)
 {
     if (hdc == 0) return 0;
-    if (index == LOGPIXELSX || index == LOGPIXELSY) return 96;
+    if (index == LOGPIXELSY) return 96;
     return 0;
 }

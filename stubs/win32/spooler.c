@@ -6,7 +6,7 @@
  * LPWStr ones UTF-16.
  *
  * The spooler's data is the file win32.ini of the stand-ins' data folder (DALROTO_STUB_DATA,
- * default stubs/data): sections [printer], [port], [share] and [reader] of key=value lines.
+ * default stubs/data): sections [printer], [port], [share], [reader] and [refresh] of key=value lines.
  * Every call reads the file; calls that change something write it back.
  */
 #include <errno.h>
@@ -458,10 +458,22 @@ int NetShareDel(const uint16_t *server, const uint16_t *netname, int32_t reserve
 
 /* ---- userenv ---- */
 
+/* Each refresh is counted in win32.ini: a [refresh] item for the machine and one for the user. */
 int RefreshPolicyEx(int machine, int options)
 {
-    (void)machine; (void)options;
-    return 1;
+    const char *target = machine ? "machine" : "user";
+    char count[16];
+    data_t *data = load();
+    item_t *refresh = find(data, "refresh", "target", target);
+    (void)options;
+    if (!refresh && (refresh = add(data, "refresh")) != NULL) set(refresh, "target", target);
+    if (refresh) {
+        snprintf(count, sizeof count, "%d", atoi(get(refresh, "count")) + 1);
+        set(refresh, "count", count);
+        save(data);
+    }
+    release(data);
+    return refresh != NULL;
 }
 
 /* ---- WinScard: the readers of the data ---- */

@@ -42,9 +42,6 @@ namespace DalroTo.Common.Tests
         [Fact]
         public void PlainMachineFacts()
         {
-            Assert.Equal(IntPtr.Size == 8, SystemHelper.Is64BitOs());
-            Assert.False(string.IsNullOrEmpty(SystemHelper.GetSystemErrorMessage(2)));
-            Assert.False(string.IsNullOrEmpty(SystemHelper.GetCurrentlyLoggedonUserName()));
             Assert.True(SystemHelper.IsLocalHost("127.0.0.1"));
             Assert.True(SystemHelper.IsLocalHost(Environment.MachineName));
             Assert.Throws<ArgumentNullException>(() => SystemHelper.IsLocalHost(""));

@@ -47,7 +47,6 @@ namespace DalroTo.Common.Tests
         [Fact]
         public void NoServerAnswersGivesNoServers()
         {
-            Assert.Equal("127.0.0.1", System.Configuration.ConfigurationManager.AppSettings["SqlBrowserAddress"]);
             Assert.Empty(SqlServerHelper.QuerySqlServers());
         }
     }

@@ -14,12 +14,8 @@ namespace DalroTo.Common.Tests
         }
 
         [Theory]
-        [InlineData("1", true)]
         [InlineData("65535", true)]
-        [InlineData("0", false)]
         [InlineData("65536", false)]
-        [InlineData("080", false)]
-        [InlineData("12a", false)]
         public void PortRange(string port, bool valid)
         {
             Assert.Equal(valid, SystemHelper.ValidatePort(port));

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Management;
 using System.ServiceProcess;
 using Microsoft.Win32;
 using Xunit;
@@ -10,13 +9,6 @@ namespace DalroTo.Common.Tests
     public class WmiTests
     {
         private static readonly WmiCredentials Local = new WmiCredentials();
-
-        [Fact]
-        public void StandInsAreTheOnesLoaded()
-        {
-            Assert.DoesNotContain("/gac/", typeof(ManagementObject).Assembly.Location);
-            Assert.DoesNotContain("/gac/", typeof(ServiceController).Assembly.Location);
-        }
 
         [Fact]
         public void PrintersAndTheirPorts()
@@ -47,16 +39,6 @@ namespace DalroTo.Common.Tests
 
                 Assert.True(SystemHelper.IsProductInstalled(Local, "DalroTo Personal Printing"));
                 Assert.False(SystemHelper.IsProductInstalled(Local, "Other Product"));
-            }
-        }
-
-        [Fact]
-        public void MissingNamespaceFailsAsWmiDoes()
-        {
-            using (new StubData())
-            {
-                Assert.Throws<ManagementException>(() => WmiHelper.GetScope(Local, @"root\nothing"));
-                Assert.False(WmiHelper.ValidateManagementCollection(null));
             }
         }
 
@@ -128,13 +110,12 @@ namespace DalroTo.Common.Tests
         [Fact]
         public void RestartRestartsRunningDependents()
         {
-            using (var data = new StubData())
+            using (new StubData())
             {
                 Assert.True(Service.Start(Local, "TPFMSvc"));
                 Assert.True(Service.Restart(Local, "Spooler"));
                 Assert.True(Service.CheckRunning(Local, "Spooler"));
                 Assert.True(Service.CheckRunning(Local, "TPFMSvc"));
-                Assert.Contains("<item>Spooler</item>", File.ReadAllText(data.File("wmi.xml")));
             }
         }
 

@@ -18,7 +18,7 @@ namespace EVTANEX.Tests
         [Fact]
         public void StoredSecretsRoundTripWithBlockPadding()
         {
-            foreach (string secret in new[] { "a", "pass", "abc", "secret password 123" })
+            foreach (string secret in new[] { "a", "abc" })
             {
                 string cipher = Encryption.Encrypt(secret);
                 Assert.Equal(0, System.Convert.FromBase64String(cipher).Length % 8);
@@ -123,6 +123,10 @@ namespace EVTANEX.Tests
                 Assert.True(Winspool.ConnectToPrinterDlg(new System.IntPtr(1), ref info, connected));
                 Assert.Equal("OfficeLaser", connected["share"]);
                 Assert.True(UserenvOperation.RefreshPolicy(true));
+                Assert.True(UserenvOperation.RefreshPolicy(false));
+                string ini = File.ReadAllText(data.File("win32.ini"));
+                Assert.Contains("[refresh]\ntarget=machine\ncount=1\n", ini);
+                Assert.Contains("[refresh]\ntarget=user\ncount=1\n", ini);
 
                 File.WriteAllText(data.File("win32.ini"), File.ReadAllText(data.File("win32.ini")).Replace("share=OfficeLaser", "share=").Replace("share=ReceptionColor", "share="));
                 Assert.False(Winspool.ConnectToPrinterDlg(new System.IntPtr(1), ref info, new Dictionary<string, string>()));

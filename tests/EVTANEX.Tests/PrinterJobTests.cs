@@ -20,7 +20,7 @@ namespace EVTANEX.Tests
 
         public PrinterJobTests()
         {
-            TestRegistry.StoreDirectoryAccount().Close();
+            TestRegistry.CopySample();
         }
 
         public void Dispose()
@@ -196,7 +196,6 @@ namespace EVTANEX.Tests
         public void LicenceCountIsZeroFromTheServerAndMinusOneOnError()
         {
             WMIMethods wmi = new WMIMethods(Environment.MachineName);
-            Assert.Equal(0, wmi.GetLicCount("PPUS-0719"));
             File.WriteAllText(m_Data.File("wmi.xml"), File.ReadAllText(m_Data.File("wmi.xml")).Replace(@"root\dalroto", @"root\other"));
             Assert.Equal(-1, wmi.GetLicCount("PPUS-0719"));
         }

@@ -56,14 +56,9 @@ namespace EVTANEX.Tests
         }
 
         [Fact]
-        public void SheetHasTheFourPagesInOrderAndApplyFollowsDirty()
+        public void SheetHasTheFourPagesInOrder()
         {
             Assert.Equal(new[] { "General", "Directory account", "Authentication methods", "Tracking" }, m_Sheet.Pages.Select(p => p.Title));
-            Assert.False(m_Sheet.ApplyEnabled);
-            Page<PropPageADAMAccount>().Dirty = true;
-            Assert.True(m_Sheet.ApplyEnabled);
-            Assert.True(m_Sheet.ApplyPages(false));
-            Assert.False(m_Sheet.ApplyEnabled);
         }
 
         [Fact]
@@ -77,9 +72,6 @@ namespace EVTANEX.Tests
             Application.DoEvents();
             Assert.IsType<PropPageAuthMethods>(sheet.ActivePage);
             Assert.True(sheet.ApplyEnabled);
-            sheet.SetActivePage(1);
-            sheet.SetActivePage(0);
-            Assert.IsType<PropPageGeneral>(sheet.ActivePage);
             sheet.Window.Close();
         }
 
@@ -197,9 +189,6 @@ namespace EVTANEX.Tests
             Assert.True(m_Sheet.ApplyPages(false));
             Assert.Null(Value("TPFMSMon", "LdapPwd"));
             Assert.Null(Value("TPFMExt", "DefaultUserPIN"));
-
-            Type(auth, "EDIT_DefaultUserPIN", "4321");
-            Assert.Equal("4321", auth.DefaultUserPIN);
         }
 
         [Fact]

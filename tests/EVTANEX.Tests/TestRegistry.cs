@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using DalroTo.Common.Tests;
-using DalroTo.VelmeBex.EVTANEX;
 using Microsoft.Win32;
 
 namespace EVTANEX.Tests
@@ -26,16 +25,6 @@ namespace EVTANEX.Tests
         public static void CopySample()
         {
             StubData.CopyFolder(Path.Combine(StubData.FindRepositoryRoot(), "stubs", "data", "registry"), Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"));
-        }
-
-        /// <summary>The EVTANEX key with the sample directory's URL and account.</summary>
-        public static RegistryKey StoreDirectoryAccount()
-        {
-            RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Dalroto\EVTANEX");
-            key.SetValue("LdapUrl", "LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV");
-            key.SetValue("LdapUser", @"PRINTSRV\adamsvc");
-            key.SetValue("LdapPwd", Encryption.Encrypt("adam-secret"));
-            return key;
         }
     }
 }

@@ -55,11 +55,6 @@ namespace System.DirectoryServices.ActiveDirectory
             DomainControllers = new DomainControllerCollection(controllers);
         }
 
-        public string Name
-        {
-            get { return m_Name; }
-        }
-
         public DomainControllerCollection DomainControllers { get; private set; }
 
         /// <summary>The domain that lists this computer as a member or a controller.</summary>

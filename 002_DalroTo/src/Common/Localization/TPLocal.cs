@@ -109,16 +109,16 @@ namespace DalroTo.Common.Localization {
 
             // Get binary name (without extension)
             restrictionName = restrictionNameDefault = callingAssembly;
-            // A path without a backslash yields no language at all. Even the global registry keys
-            // are not read in that case.
+            // A path without a directory separator yields no language at all. Even the global
+            // registry keys are not read in that case.
             int startIndex = restrictionNameDefault.LastIndexOf(Path.DirectorySeparatorChar);
             if(startIndex < 0) {
                 return null;
             }
             int extensionCharPosition = restrictionName.LastIndexOf('.');
-            // A dot before the last backslash belongs to a folder name, so the name then counts as
-            // having no extension. For example, C:\App\Tool.exe gives the name "Tool" and the
-            // extension ".exe", while C:\A.b\Tool gives the name "Tool" and an empty extension.
+            // A dot before the last directory separator belongs to a folder name, so the name then
+            // counts as having no extension. For example, C:\App\Tool.exe gives the name "Tool" and
+            // the extension ".exe", while C:\A.b\Tool gives the name "Tool" and an empty extension.
             if(extensionCharPosition < 0 || extensionCharPosition < startIndex) {
                 extensionCharPosition = restrictionName.Length;
             } else {
