@@ -26,13 +26,13 @@ namespace Microsoft.ManagementConsole
     /// <summary>Images the console shows for nodes and actions.</summary>
     public class SnapInImageList
     {
-        private readonly List<Image> m_Images = new List<Image>();
+        private readonly List<Icon> m_Icons = new List<Icon>();
 
-        public int Count { get { return m_Images.Count; } }
+        public int Count { get { return m_Icons.Count; } }
 
         public void Add(Icon icon)
         {
-            m_Images.Add(icon.ToBitmap());
+            m_Icons.Add(icon);
         }
     }
 

@@ -101,18 +101,18 @@ namespace System.Management
         }
 
         public ManagementScope(string path, ConnectionOptions options)
-            : this(new ManagementPath(path), options)
+            : this(new ManagementPath(path))
         {
         }
 
         public ManagementScope(ManagementPath path)
-            : this(path, new ConnectionOptions())
         {
+            Path = path;
         }
 
         public ManagementScope(ManagementPath path, ConnectionOptions options)
+            : this(path)
         {
-            Path = path;
         }
 
         public ManagementPath Path { get; set; }
