@@ -224,9 +224,10 @@ namespace DalroTo.Common {
                         databaseNames.Add(dbRow[0] as string);
                     }
                 }
-            } catch {
-                // Any failure while reading the schema gives an empty list rather than a partial
-                // one.
+            } catch (System.Exception ex) {
+                // Any failure while reading the schema is logged and gives an empty list rather
+                // than a partial one.
+                logger.Error(ex);
                 databaseNames = new List<string>();
             } finally {
                 try {
@@ -268,7 +269,8 @@ namespace DalroTo.Common {
                 IPEndPoint ipe = new IPEndPoint(string.IsNullOrEmpty(browserAddress) ? IPAddress.Broadcast : IPAddress.Parse(browserAddress), 1434);
                 serverSocket.SendTo(sendbuff, ipe);
 
-                byte[] buffer = new byte[1024];
+                // The reply's length field is 16 bits, so the buffer holds the largest reply.
+                byte[] buffer = new byte[3 + ushort.MaxValue];
                 int rcv;
 
                 do {
@@ -276,15 +278,17 @@ namespace DalroTo.Common {
                     // The response starts with a one-byte type, then a little-endian 16-bit length
                     // at offsets 1-2, then that many ASCII bytes of text, so the text is read from
                     // offset 3 using that length.
-                    string pkt = Encoding.ASCII.GetString(buffer, 3, BitConverter.ToInt16(buffer, 1));
+                    string pkt = Encoding.ASCII.GetString(buffer, 3, BitConverter.ToUInt16(buffer, 1));
 
-                    // parse the server info of the response
-                    string serverName = ParseSqlServerInfo(pkt);
-                    // Several instances or repeated replies can give the same name, so a name is
-                    // only added once, and blank names are skipped.
-                    if (!string.IsNullOrEmpty(serverName) && !result.Contains(serverName)) {
-                        result.Add(serverName);
-                        logger.Info("Adding server to list: '{0}'.", serverName);
+                    // parse the server info of each instance of the response; each ends with ";;"
+                    foreach (string instanceInfo in pkt.Split(new[] { ";;" }, StringSplitOptions.RemoveEmptyEntries)) {
+                        string serverName = ParseSqlServerInfo(instanceInfo);
+                        // Repeated replies can give the same name, so a name is only added once,
+                        // and blank names are skipped.
+                        if (!string.IsNullOrEmpty(serverName) && !result.Contains(serverName)) {
+                            result.Add(serverName);
+                            logger.Info("Adding server to list: '{0}'.", serverName);
+                        }
                     }
 
                     // After the first reply the timeout drops from 3000 ms to 300 ms, so the loop
@@ -324,8 +328,8 @@ namespace DalroTo.Common {
             string serverName = string.Empty;
             string instanceName = string.Empty;
 
-            // The reply is read as alternating key;value pairs, so an odd number of fields is
-            // treated as malformed and gives an empty name. For example
+            // The instance's info is read as alternating key;value pairs, so an odd number of fields
+            // is treated as malformed and gives an empty name. For example
             // "ServerName;HOST;InstanceName;SQLEXPRESS" splits into 4 fields.
             if ((arrSplitSemicolon.Length % 2) > 0) {
                 logger.Info("ServerInfo: {0}", serverName);
@@ -335,8 +339,7 @@ namespace DalroTo.Common {
 
             for (int i = 0; i < arrSplitSemicolon.Length; i = i + 2) {
                 // Keys are matched without regard to case. A later pair with the same key
-                // overwrites an earlier one, so when one reply lists several instances, only the
-                // last of them is kept.
+                // overwrites an earlier one.
                 string info = arrSplitSemicolon[i].ToLower();
                 switch (info) {
                     case "servername": serverName = arrSplitSemicolon[i + 1]; break;

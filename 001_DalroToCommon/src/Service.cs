@@ -463,6 +463,7 @@ namespace DalroTo.Common
         return false;
       }
 
+      bool result = true;
       foreach (ManagementObject managementObject in managementObjectCollection)
       {
         ManagementBaseObject inParams = null;
@@ -471,13 +472,19 @@ namespace DalroTo.Common
         {
           inParams = managementObject.GetMethodParameters(method);
           // The value is passed as a string; WMI must be able to convert it to the parameter's
-          // declared type, or the call throws and this object is skipped.
+          // declared type, or the call throws, this object is skipped and false is returned.
           inParams.SetPropertyValue(param1, param2);
-          managementObject.InvokeMethod(method, inParams, null);
+          uint returnValue = Convert.ToUInt32(managementObject.InvokeMethod(method, inParams, null).GetPropertyValue("returnValue"));
+          if (returnValue != 0)
+          {
+            logger.Error("Method '{0}' of service '{1}' failed. WMI Return Code: {2}", method, serviceName, returnValue);
+            result = false;
+          }
         }
         catch (Exception ex)
         {
           logger.Error(ex);
+          result = false;
           if (inParams != null)
             inParams.Dispose();
           // inParams was disposed just above, so skipping to the next object prevents a second
@@ -502,7 +509,7 @@ namespace DalroTo.Common
 
       managementObjectCollection.Dispose();
       logger.Trace("Configure...finished.");
-      return true;
+      return result;
     }
 
     /// <summary>
@@ -799,10 +806,12 @@ namespace DalroTo.Common
 
         if (inParams != null)
         {
-          inParams["ServiceDependencies"] = new string[] { serviceDependency };
+          List<string> dependencies = ListDependencies(serviceName);
+          dependencies.Add(serviceDependency);
+          inParams["ServiceDependencies"] = dependencies.ToArray();
           outParams = managementObject.InvokeMethod("Change", inParams, null);
           if (outParams != null)
-            result = 0;
+            result = Convert.ToInt32(outParams.GetPropertyValue("returnValue"));
         }
       }
       catch (Exception ex)
@@ -814,7 +823,7 @@ namespace DalroTo.Common
       try
       {
         if (outParams != null)
-          Marshal.ReleaseComObject(outParams);
+          outParams.Dispose();
       }
       catch (Exception ex)
       {
@@ -824,7 +833,7 @@ namespace DalroTo.Common
       try
       {
         if (inParams != null)
-          Marshal.ReleaseComObject(inParams);
+          inParams.Dispose();
       }
       catch (Exception ex)
       {
@@ -886,6 +895,7 @@ namespace DalroTo.Common
           if (depList.Contains(serviceDependency))
           {
             logger.Info("Service '{0}' already depends on '{1}'.", serviceName, serviceDependency);
+            regKey.Close();
             return true;
           }
 
@@ -894,6 +904,7 @@ namespace DalroTo.Common
         catch (Exception ex)
         {
           logger.Error(ex);
+          regKey.Close();
           return false;
         }
         finally
@@ -911,6 +922,7 @@ namespace DalroTo.Common
 
       // Runs outside the try block, so a write error propagates to the caller.
       RegistryHelper.SetValueData(regKey, "DependOnService", depList.ToArray(), RegistryValueKind.MultiString);
+      regKey.Close();
       logger.Trace("AddDependency finished...");
       return true;
     }
@@ -953,6 +965,7 @@ namespace DalroTo.Common
         catch (Exception ex)
         {
           logger.Error(ex);
+          regKey.Close();
           logger.Trace("RemoveDependency...finished.");
           return false;
         }
@@ -976,6 +989,7 @@ namespace DalroTo.Common
       }
       finally
       {
+        regKey.Close();
         logger.Trace("RemoveDependency...finished.");
       }
     }
@@ -1016,6 +1030,7 @@ namespace DalroTo.Common
       }
       finally
       {
+        regKey.Close();
         logger.Trace("ListDependencies...finished.");
       }
     }

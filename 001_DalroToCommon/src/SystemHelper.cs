@@ -169,7 +169,7 @@ namespace DalroTo.Common
                     return true;
                 }
 
-                DirectoryInfo dirInfo = new DirectoryInfo(Path.GetDirectoryName(fileName));
+                DirectoryInfo dirInfo = fileInfo.Directory;
                 if (!dirInfo.Exists)
                 {
                     dirInfo.Create();
@@ -238,7 +238,7 @@ namespace DalroTo.Common
             byte[] byteBuff;
             try
             {
-                byteBuff = ASCIIEncoding.ASCII.GetBytes(input);
+                byteBuff = Encoding.UTF8.GetBytes(input);
                 return Convert.ToBase64String(tripleDesCryptoService.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
             }
             catch (Exception exc)
@@ -295,7 +295,7 @@ namespace DalroTo.Common
             try
             {
                 byteBuff = Convert.FromBase64String(input);
-                return ASCIIEncoding.ASCII.GetString(tripleDesCryptoService.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                return Encoding.UTF8.GetString(tripleDesCryptoService.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
             }
             catch (Exception exc)
             {
@@ -755,6 +755,7 @@ namespace DalroTo.Common
                 {
                     logger.Info("The printer exists: {0}", printerName);
                     logger.Trace("PrinterExits...finished.");
+                    managementObjCollection.Dispose();
                     return true;
                 }
             }
@@ -1194,6 +1195,7 @@ namespace DalroTo.Common
 
                 logger.Info("Disk space of drive '{0}' is {1}'.", driveLetter, space);
                 logger.Trace("GetFreeDiskSpace...finished.");
+                moc.Dispose();
                 return space;
             }
 
@@ -1612,7 +1614,8 @@ namespace DalroTo.Common
             System.Net.Sockets.Socket socket = null;
             try
             {
-                socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, protocolType);
+                socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork,
+                    protocolType == System.Net.Sockets.ProtocolType.Udp ? System.Net.Sockets.SocketType.Dgram : System.Net.Sockets.SocketType.Stream, protocolType);
                 socket.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, port));
                 logger.Info("Port is unused.");
                 return false;
@@ -1653,7 +1656,7 @@ namespace DalroTo.Common
         {
             logger.Trace("Is64BitOs...");
 
-            if (IntPtr.Size == 8)
+            if (Environment.Is64BitOperatingSystem)
             {
                 logger.Info("The operation system is 64-Bit.");
                 logger.Trace("Is64BitOs...finished.");
@@ -2380,7 +2383,7 @@ namespace DalroTo.Common
                 var sid = idRef as System.Security.Principal.SecurityIdentifier;
                 if (sid == null)
                 {
-                    string msg = "The IdentityReference of NTAccount '{0}' is not an SecurityIdentifier.";
+                    string msg = string.Format("The IdentityReference of NTAccount '{0}' is not an SecurityIdentifier.", accountName);
                     logger.Error(msg);
                     throw new Exception(msg);
                 }
@@ -2485,7 +2488,7 @@ namespace DalroTo.Common
                 logger.Info("HostNameOrAddress: '{0}'", hostNameOrAddress);
 
                 System.Net.IPAddress ipAddress;
-                if (hostNameOrAddress.Contains(".") && System.Net.IPAddress.TryParse(hostNameOrAddress, out ipAddress))
+                if ((hostNameOrAddress.Contains(".") || hostNameOrAddress.Contains(":")) && System.Net.IPAddress.TryParse(hostNameOrAddress, out ipAddress))
                 {
                     logger.Info("Check for loopback address '{0}'.", ipAddress);
                     if (System.Net.IPAddress.IsLoopback(ipAddress))
@@ -2693,6 +2696,7 @@ namespace DalroTo.Common
                 {
                     case '[':
                     case '%':
+                    case '_':
                     case '*':
                     case ']':
                         sb.AppendFormat("[{0}]", c);

@@ -38,7 +38,7 @@ namespace SqlServer
             return 0;
         }
 
-        /// <summary>The browser: one answer per instance to a list request (2), one to a request naming an instance (4).</summary>
+        /// <summary>The browser: one answer listing every instance to a list request (2), the named one to a request naming an instance (4).</summary>
         private static void Browse(UdpClient udp, List<Instance> instances)
         {
             while (true)
@@ -55,10 +55,15 @@ namespace SqlServer
                 {
                     continue;
                 }
+                StringBuilder reply = new StringBuilder();
                 foreach (Instance instance in answer)
                 {
-                    byte[] text = Encoding.ASCII.GetBytes(string.Format("ServerName;{0};InstanceName;{1};IsClustered;No;Version;{2};tcp;{3};;",
-                        instance.Host, instance.Name, instance.Version, instance.Port));
+                    reply.AppendFormat("ServerName;{0};InstanceName;{1};IsClustered;No;Version;{2};tcp;{3};;",
+                        instance.Host, instance.Name, instance.Version, instance.Port);
+                }
+                if (reply.Length > 0)
+                {
+                    byte[] text = Encoding.ASCII.GetBytes(reply.ToString());
                     byte[] packet = new byte[3 + text.Length];
                     packet[0] = 5;
                     BitConverter.GetBytes((ushort)text.Length).CopyTo(packet, 1);

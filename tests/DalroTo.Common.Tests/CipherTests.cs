@@ -15,6 +15,7 @@ namespace DalroTo.Common.Tests
             Assert.NotEqual("secret text", cipher);
             Assert.Equal("secret text", SystemHelper.DecryptString(cipher, "key-1"));
             Assert.NotEqual("secret text", SystemHelper.DecryptString(cipher, "key-2"));
+            Assert.Equal("Grüße", SystemHelper.DecryptString(SystemHelper.EncryptString("Grüße", "key-1"), "key-1"));
             Assert.Equal(string.Empty, SystemHelper.EncryptString("", "key-1"));
             Assert.Equal(string.Empty, SystemHelper.DecryptString("not base64!", "key-1"));
         }

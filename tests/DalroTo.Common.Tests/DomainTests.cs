@@ -14,6 +14,12 @@ namespace DalroTo.Common.Tests
         }
 
         [Fact]
+        public void ObjectPickerFilterFlagsHaveTheNativeSize()
+        {
+            Assert.Equal(16, System.Runtime.InteropServices.Marshal.SizeOf(typeof(DalroTo.Common.DirectoryServices.DSOPFilterFlags)));
+        }
+
+        [Fact]
         public void ComputerOutsideTheDomainIsNoControllerAndUsesItsOwnName()
         {
             using (new StubData())

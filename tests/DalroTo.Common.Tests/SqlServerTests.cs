@@ -33,7 +33,7 @@ namespace DalroTo.Common.Tests
             using (new StubData())
             using (new SqlServerStandIn())
             {
-                Assert.Equal(new[] { @"127.0.0.1\SQLEXPRESS" }, SqlServerHelper.QuerySqlServers());
+                Assert.Equal(new[] { @"127.0.0.1\SQLEXPRESS", @"127.0.0.1\REPORTING" }, SqlServerHelper.QuerySqlServers());
                 Assert.Equal(new List<string> { "master", "tempdb", "Tracking", "Accounting" }, SqlServerHelper.GetDatabaseNames(Credentials("tracker-secret")));
 
                 string message;

@@ -126,6 +126,24 @@ namespace DalroTo.Common.Tests
             {
                 Assert.True(Service.Configure(Local, "TPFMSvc", "ChangeStartMode", "StartMode", "Automatic"));
                 Assert.Contains("<property name=\"StartMode\">Automatic</property>", File.ReadAllText(data.File("wmi.xml")));
+                Assert.False(Service.Configure(Local, "TPTrackSvc", "StartService", "StartMode", "Automatic"));
+                Assert.False(Service.Configure(Local, "TPFMSvc", "NoSuchMethod", "StartMode", "Automatic"));
+            }
+        }
+
+        [Fact]
+        public void AddDependencyKeepsTheExistingDependencies()
+        {
+            using (new StubData())
+            {
+                const string key = @"SYSTEM\CurrentControlSet\Services\TPFMSvc";
+                Registry.LocalMachine.CreateSubKey(key).SetValue("DependOnService", new[] { "Spooler" }, RegistryValueKind.MultiString);
+                Assert.True(Service.AddDependencyWMI("TPFMSvc", "TPTrackSvc"));
+                Registry.LocalMachine.DeleteSubKeyTree(key);
+                foreach (string dependency in new[] { "Spooler", "TPTrackSvc" })
+                {
+                    Assert.Equal("TPFMSvc", Assert.Single(new ServiceController(dependency).DependentServices).ServiceName);
+                }
             }
         }
 

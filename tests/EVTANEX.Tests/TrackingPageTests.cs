@@ -75,7 +75,7 @@ namespace EVTANEX.Tests
                 Field<CheckBox>("CB_EnableDBConnect").Checked = true;
                 Field<Button>("BTN_Refresh").PerformClick();
                 WaitFor(() => Field<ComboBox>("COMBO_Server").Items.Count > 0 && Field<Button>("BTN_Refresh").Enabled);
-                Assert.Equal(new object[] { @"127.0.0.1\SQLEXPRESS" }, Field<ComboBox>("COMBO_Server").Items.Cast<object>());
+                Assert.Equal(new object[] { @"127.0.0.1\SQLEXPRESS", @"127.0.0.1\REPORTING" }, Field<ComboBox>("COMBO_Server").Items.Cast<object>());
 
                 Field<TextBox>("TEXTBOX_UserName").Text = "tracker";
                 Field<TextBox>("TEXTBOX_Password").Text = "tracker-secret";

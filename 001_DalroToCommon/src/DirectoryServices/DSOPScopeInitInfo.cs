@@ -31,13 +31,15 @@ namespace DalroTo.Common.DirectoryServices
 	}
 
     /// <summary>
-    /// Uplevel is an int-backed enum and flDownlevel a uint, so both are 4 bytes and the struct
-    /// stays 8 bytes wide.
+    /// The three uplevel filters (both modes, mixed mode only, native mode only) and flDownlevel
+    /// are 4 bytes each, so the struct is 16 bytes wide.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct DSOPFilterFlags
     {
         public DSOPUplevelFilter Uplevel;
+        public DSOPUplevelFilter UplevelMixedModeOnly;
+        public DSOPUplevelFilter UplevelNativeModeOnly;
         public UInt32 flDownlevel;
     }
 

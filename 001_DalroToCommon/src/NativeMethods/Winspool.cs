@@ -127,12 +127,13 @@ namespace DalroTo.Common.NativeMethods
             }
 
             IntPtr hPrinterInfo = IntPtr.Zero;
+            IntPtr hPrinter = IntPtr.Zero;
 
             try
             {
                 // A zero handle is returned both when the user cancels and when the connection
                 // fails; either way this returns false without logging.
-                IntPtr hPrinter = ConnectToPrinterDlg(windowHandle, 0);
+                hPrinter = ConnectToPrinterDlg(windowHandle, 0);
                 if (hPrinter == IntPtr.Zero)
                 {
                     return false;
@@ -210,6 +211,8 @@ namespace DalroTo.Common.NativeMethods
                 // FreeHGlobal on IntPtr.Zero does nothing, so this is fine on paths that return
                 // before the allocation.
                 Marshal.FreeHGlobal(hPrinterInfo);
+                if (hPrinter != IntPtr.Zero)
+                    ClosePrinter(hPrinter);
                 logger.Trace("Leave ConnectToPrinterDlg().");
             }
         }
