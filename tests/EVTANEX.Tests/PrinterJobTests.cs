@@ -98,10 +98,17 @@ namespace EVTANEX.Tests
         {
             LdapConnection connection = new LdapConnection("LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV", @"PRINTSRV\adamsvc", Encryption.Encrypt("adam-secret"), "PRINTSRV", null);
             int existingId;
+            Assert.Equal(2, connection.GetCyrarixUserCount());
             Assert.Equal(1, connection.AddPrinterToAdam(new ListViewItem(new[] { "5", "Office, Laser", "Driver", "", "" }), out existingId));
+            Assert.Contains("Laser,CN=PRINTSRV,CN=Printers,CN=DALROTO,DC=PRINTSRV\"", File.ReadAllText(m_Data.File("directory.xml")), StringComparison.OrdinalIgnoreCase);
             Assert.Equal(0, connection.AddPrinterToAdam(new ListViewItem(new[] { "6", "Office, Laser", "Driver", "", "" }), out existingId));
             Assert.Equal(5, existingId);
             Assert.Equal(new[] { "5" }, connection.GetPrinterListFromAdam().Select(i => i.Text));
+
+            // A second printer of that name fails; the retry takes the random suffix even for a short name.
+            Assert.Equal(1, connection.AddPrinterToAdam(new ListViewItem(new[] { "7", "Lab", "Driver A", "", "" }), out existingId));
+            Assert.Equal(-1, connection.AddPrinterToAdam(new ListViewItem(new[] { "8", "Lab", "Driver B", "", "" }), out existingId));
+            Assert.Equal(1, connection.AddPrinterToAdam(new ListViewItem(new[] { "8", "Lab", "Driver B", "", "" }), out existingId));
         }
 
         [Fact]
@@ -109,6 +116,7 @@ namespace EVTANEX.Tests
         {
             Assert.ThrowsAny<Exception>(() => new LdapConnection("LDAP://localhost:389/CN=DALROTO,DC=PRINTSRV", @"PRINTSRV\adamsvc", Encryption.Encrypt("wrong"), "PRINTSRV", null));
             Assert.Throws<Exception>(() => new LdapConnection("HTTP://localhost/CN=DALROTO", @"PRINTSRV\adamsvc", Encryption.Encrypt("adam-secret"), "PRINTSRV", null));
+            Assert.IsType<System.Runtime.InteropServices.COMException>(Record.Exception(() => new LdapConnection("LDAP://localhost/CN=DALROTO,DC=PRINTSRV", @"PRINTSRV\adamsvc", Encryption.Encrypt("wrong"), "PRINTSRV", null)));
         }
 
         [Fact]

@@ -84,6 +84,14 @@ namespace EVTANEX.Tests
                 Assert.Contains("Accounting", Field<ComboBox>("COMBO_Database").Items.Cast<object>());
                 Field<ComboBox>("COMBO_Database").SelectedItem = "Accounting";
 
+                Field<ComboBox>("COMBO_Server").SelectedIndex = 1;
+                Field<Button>("BTN_CancelSearch").PerformClick();
+                WaitFor(() => Field<Button>("BTN_Refresh").Enabled);
+                Assert.Empty(Field<ComboBox>("COMBO_Database").Items);
+                Field<ComboBox>("COMBO_Server").SelectedIndex = 0;
+                WaitFor(() => Field<ComboBox>("COMBO_Database").Items.Count > 0);
+                Field<ComboBox>("COMBO_Database").SelectedItem = "Accounting";
+
                 Assert.True(m_Sheet.ApplyPages(false));
                 string repository = File.ReadAllText(m_Data.File("wmi.xml"));
                 Assert.Contains("Initial Catalog=Accounting", repository);
@@ -96,6 +104,8 @@ namespace EVTANEX.Tests
         {
             Assert.Equal(new[] { @"SRV\SQL", "Track" }, WMITrackingHelper.ParseServerAndDatabase(@"Data Source=SRV\SQL,1433;Initial Catalog=Track;User ID=u;"));
             Assert.Equal(new[] { "SRV", null }, WMITrackingHelper.ParseServerAndDatabase("Data Source=SRV;Integrated Security=True"));
+            File.WriteAllText(m_Data.File("wmi.xml"), File.ReadAllText(m_Data.File("wmi.xml")).Replace("<class name=\"TPTrackSvc\">", "<class name=\"TPTrackSvc\"></class><class name=\"Unused\">"));
+            Assert.Equal(string.Empty, WMITrackingHelper.GetTrackingConnectionString(Environment.MachineName));
         }
 
         [Fact]
@@ -138,6 +148,11 @@ namespace EVTANEX.Tests
             Field<ComboBox>("COMBO_Database").Text = "";
             Assert.False(m_Sheet.ApplyPages(false));
             Assert.Equal(LocalizedResources.GetString("MESSAGE_EnterDatabaseName"), m_Recorder.Messages.Last());
+
+            Field<ComboBox>("COMBO_Database").Text = "Tracking";
+            File.WriteAllText(m_Data.File("wmi.xml"), File.ReadAllText(m_Data.File("wmi.xml")).Replace("<property name=\"State\">Running</property>", "<property name=\"State\">Stopped</property>"));
+            Assert.False(m_Sheet.ApplyPages(false));
+            Assert.Contains(LocalizedResources.GetString("MESSAGE_TrackingStatusNotSet"), m_Recorder.Messages);
         }
     }
 }

@@ -83,6 +83,23 @@ namespace EVTANEX.Tests
                 recorder.Dialogs["PickerWindow"] = f => f.CancelButton.PerformClick();
                 Assert.Null(new ComputerPicker(true).ShowComputerPicker(IntPtr.Zero));
             }
+            Assert.Equal(new uint[] { 0x101, 0x800 }, new ComputerPickerFlags().Flags);
+        }
+
+        private class ComputerPickerFlags : ComputerPicker
+        {
+            public ComputerPickerFlags() : base(true) { }
+            public uint[] Flags { get { return new[] { scopeInitInfo.flScope, scopeInitInfo.FilterFlags.Uplevel.flBothModes }; } }
+        }
+
+        [Fact]
+        public void EmptyCellsSortAfterTheFilledOnesAndAsEqualToEachOther()
+        {
+            ListViewItem empty1 = new ListViewItem(new[] { "1", "" }), empty2 = new ListViewItem(new[] { "2", "" }), filled = new ListViewItem(new[] { "3", "x" });
+            CompareListViewItems comparer = new CompareListViewItems(1, false, false);
+            Assert.Equal(0, comparer.Compare(empty1, empty2));
+            Assert.Equal(1, comparer.Compare(empty1, filled));
+            Assert.Equal(-1, comparer.Compare(filled, empty1));
         }
     }
 }

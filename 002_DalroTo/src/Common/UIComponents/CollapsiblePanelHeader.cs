@@ -339,7 +339,9 @@ namespace DalroTo.Common.UIComponents
 		public void Collapse()
 		{
 			// HandleCollapse flips the state, so setting the opposite value first makes this call
-			// always end collapsed and always raise Collapsed, even when already collapsed.
+			// always end collapsed and always raise Collapsed, even when already collapsed. With
+			// collapsing disabled the state stays as it is.
+			if (!this.isCollapseEnabled) return;
 			isCollapsed = false; // not necessary to collapse from outside 
 			HandleCollapse();
 		}
@@ -351,6 +353,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// Same trick as Collapse: the state is preset to true so that the flip ends expanded
 			// and raises Expanded.
+			if (!this.isCollapseEnabled) return;
 			isCollapsed = true; // not necessary to expand from outside
 			HandleCollapse();
 		}
@@ -797,6 +800,7 @@ namespace DalroTo.Common.UIComponents
 
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
+			base.OnPaint(e);
 			bool doUpdate = false;
 			LinkLabelHotKey lblBold = (LinkLabelHotKey)GetControl(LblBoldName);
 			LinkLabelHotKey lblNormal = (LinkLabelHotKey)GetControl(LblNormalName);

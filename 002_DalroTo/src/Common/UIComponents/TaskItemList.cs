@@ -116,8 +116,10 @@ namespace DalroTo.Common.UIComponents
 			}
 			set
 			{
-				// Values not above the current MinimumSize.Width reset to zero, which means use
-				// the width calculated from the tasks.
+				// Values not above the width calculated from the tasks reset to zero, which means
+				// use that width; the old custom width is cleared first so it is not compared.
+				customMinWidth = 0;
+				UpdateDimensions();
 				if (value > MinimumSize.Width)
 				{
 					customMinWidth = value;
@@ -341,14 +343,19 @@ namespace DalroTo.Common.UIComponents
 		{
 			// Detects a change to the system menu font at paint time and re-lays out every task to
 			// match.
-			if (!referenceFont.Equals(SystemFonts.MenuFont))
+			Font menuFont = SystemFonts.MenuFont;
+			if (!referenceFont.Equals(menuFont))
 			{
-				referenceFont = SystemFonts.MenuFont;
+				referenceFont = menuFont;
 				foreach (TaskItem taskItem in this.Controls)
 				{
 					taskItem.UpdateUI();
 				}
 				UpdateDimensions();
+			}
+			else
+			{
+				menuFont.Dispose();
 			}
 		}
 	}

@@ -45,10 +45,10 @@ namespace DalroTo.VelmeBex.EVTANEX
         {
             try
             {
-                // An empty x is reported as larger even when y is also empty, so two empty cells
-                // do not compare as equal.
+                // An empty x is reported as larger unless y is also empty; two empty cells compare
+                // as equal.
                 if (string.IsNullOrEmpty(((ListViewItem)x).SubItems[m_ClickedColumn].Text))
-                    return ((m_reverse) ? (-1) : (1));
+                    return string.IsNullOrEmpty(((ListViewItem)y).SubItems[m_ClickedColumn].Text) ? 0 : ((m_reverse) ? (-1) : (1));
 
                 string sValueX = ((ListViewItem)x).SubItems[m_ClickedColumn].Text;
 
@@ -74,9 +74,9 @@ namespace DalroTo.VelmeBex.EVTANEX
             }
             catch (Exception)
             {
-                // Unparsable numbers or a bad column index put x first rather than aborting the
-                // sort, which makes the order inconsistent for such items.
-                return -1;
+                // Unparsable numbers or a bad column index count as equal rather than aborting the
+                // sort.
+                return 0;
             }
         }
     }

@@ -413,6 +413,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                if (!XcvData(phPrinter, "SetPortConfig", pInputData, bufferSize, IntPtr.Zero, 0, out bufferSize, out retStatus) || retStatus != 0)
                {
                   logger.Error("SetPortMonitorConfig: XcvData on port {0} failed with error {1} and retStatus {2}.", ports[i], Marshal.GetLastWin32Error(), retStatus);
+                  ClosePrinter(phPrinter);
                   return false;
                }
                Marshal.FreeHGlobal(pInputData);
@@ -652,6 +653,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                if (!XcvData(phPrinter, "GetPortConfig", errVal, Encoding.Unicode.GetBytes(retString).Length + 1, pInputData, bufferSize, out bufferSize, out retStatus ) || retStatus != 0)
                {
                   logger.Error("GetPortConfig: XcvData on port {0} failed with error {1} and retStatus {2}.", ports[i], Marshal.GetLastWin32Error(), retStatus );
+                  ClosePrinter(phPrinter);
                   return false;
                }
                pConf3 = (FMP_PORT_CONFIG_3)Marshal.PtrToStructure(pInputData, typeof(FMP_PORT_CONFIG_3));
@@ -660,6 +662,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                      || pConf3.szUser.Length < 1
                      || pConf3.szDirectory.Length < 1)
                {
+                  ClosePrinter(phPrinter);
                   return false;
                }
 

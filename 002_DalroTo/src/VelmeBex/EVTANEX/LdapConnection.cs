@@ -75,7 +75,7 @@ namespace DalroTo.VelmeBex.EVTANEX
             {
                 if (!TestDirectoryEntry(serverName, path))
                 {
-                    String fqdn = path.Substring(uri.Length, path.LastIndexOf(':') - uri.Length);
+                    String fqdn = path.Substring(uri.Length).Split(':', '/')[0];
                     // Each address is tried in turn and the loop stops at the first one whose
                     // TestDirectoryEntry succeeds and sets m_PPDirectoryEntry.
                     for (int i = 0; i <= Dns.GetHostEntry(fqdn).AddressList.Length-1; i++)
@@ -188,17 +188,20 @@ namespace DalroTo.VelmeBex.EVTANEX
                 //Insert the usercontainer in front of domain environment
                 int pos = m_StartPath.LastIndexOf("/");
                 string DN = string.Format("{0}{1},{2}", m_StartPath.Substring(0, pos + 1), ADAM_FOLDERNAMEUser, m_StartPath.Substring(pos + 1));
-                // This call replaces the working entry with the Users container. Printer
-                // operations called afterwards run against Users, not against this server's
-                // container.
-                m_PPDirectoryEntry = new DirectoryEntry(DN, m_UserName, Encryption.Decrypt(m_PwdEnc));
-                DirectorySearcher dsGroupsearch = new DirectorySearcher(m_PPDirectoryEntry);
+                // The Users container is searched through an entry of its own, so the working entry
+                // stays on this server's container.
+                DirectoryEntry usersEntry = new DirectoryEntry(DN, m_UserName, Encryption.Decrypt(m_PwdEnc));
+                DirectorySearcher dsGroupsearch = new DirectorySearcher(usersEntry);
                 dsGroupsearch.Filter = "(&(objectClass=user)(|(DalroTo-ccDevice=*)(DalroTo-ccDevices=*)))";
                 // A nonzero PageSize makes the search paged, so the count is not capped at the
                 // server's size limit.
                 dsGroupsearch.PageSize = 1000;
                 SearchResultCollection UserSearchResults = dsGroupsearch.FindAll();
-                return UserSearchResults.Count;
+                int userCount = UserSearchResults.Count;
+                UserSearchResults.Dispose();
+                dsGroupsearch.Dispose();
+                usersEntry.Dispose();
+                return userCount;
             }
             catch (Exception ex)
             {
@@ -263,8 +266,11 @@ namespace DalroTo.VelmeBex.EVTANEX
                         printerItem[4] = Convert.ToString(printer.Properties[ADAM_PRINTERComment][0]);
                     }
 
+                    printer.Dispose();
                     items.Add(new ListViewItem(printerItem));
                 }
+                printerSearchResults.Dispose();
+                dsGroupsearch.Dispose();
             }
             catch (Exception e)
             {
@@ -329,13 +335,13 @@ namespace DalroTo.VelmeBex.EVTANEX
                         if (SubFolderName.Length > 63)
                         {
                             // 55 characters plus the 8-digit ID gives 63 characters. A shorter
-                            // name instead has its last 8 characters replaced, so a name under 8
-                            // characters makes Substring throw.
+                            // name instead has its last 8 characters replaced; a name under 8
+                            // characters is replaced whole.
                             SubFolderName = SubFolderName.Substring(0, 55) + m_RandomPrinterID.ToString();
                         }
                         else
                         {
-                            SubFolderName = SubFolderName.Substring(0, SubFolderName.Length - 8) + m_RandomPrinterID.ToString(); 
+                            SubFolderName = SubFolderName.Substring(0, Math.Max(0, SubFolderName.Length - 8)) + m_RandomPrinterID.ToString(); 
                         }
                     }
                 }
@@ -359,7 +365,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                         }
                         else
                         {
-                            SubFolderName = SubFolderName.Substring(0, SubFolderName.Length - 8) + m_RandomPrinterID.ToString(); 
+                            SubFolderName = SubFolderName.Substring(0, Math.Max(0, SubFolderName.Length - 8)) + m_RandomPrinterID.ToString(); 
                         }
                     }
                 }
@@ -562,6 +568,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                         catch (System.Runtime.InteropServices.COMException comEx)
                         {
                             logger.Info("EVTANEX TestDirectoryEntry: COMException {0}: ErrorCode {1}", comEx.Message, comEx.ErrorCode);
+                            m_lastException = comEx;
                             //bei Fehler HRESULT wird der LDAPPath scheinbar doch gefunden
                             if (comEx.ErrorCode == -2147019886) 
                             {

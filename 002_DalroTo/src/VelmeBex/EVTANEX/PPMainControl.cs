@@ -564,7 +564,7 @@ namespace DalroTo.VelmeBex.EVTANEX
 
             string connStr = WMITrackingHelper.GetTrackingConnectionString(m_Server);
             info[(int)TRACKING_INFO.INFO_CONNSTR] = connStr;
-            string[] serverAndDatabase = WMITrackingHelper.ParseServerAndDatabase(connStr ?? string.Empty);
+            string[] serverAndDatabase = WMITrackingHelper.ParseServerAndDatabase(connStr);
             info[(int)TRACKING_INFO.INFO_SERVER] = serverAndDatabase[0] ?? string.Empty;
             info[(int)TRACKING_INFO.INFO_DATABASE] = serverAndDatabase[1] ?? string.Empty;
             return info;

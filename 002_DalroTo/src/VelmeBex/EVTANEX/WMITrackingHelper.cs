@@ -88,7 +88,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                 return String.Empty;
             }
 
-            return connstr;
+            return connstr ?? String.Empty;
         }
 
         /// <summary>
@@ -151,10 +151,12 @@ namespace DalroTo.VelmeBex.EVTANEX
                     "WHERE Name='TPTrackSvc'");
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
                 ManagementObjectCollection results = searcher.Get();
+                searcher.Dispose();
                 // No service named TPTrackSvc on the server counts as not installed.
                 if (results.Count == 0)
                 {
                     logger.Error("Query for tracking service returned 0 results.");
+                    results.Dispose();
                     return false;
                 }
                 // Every matching service must report "Running"; one in any other state makes the
@@ -165,9 +167,11 @@ namespace DalroTo.VelmeBex.EVTANEX
                     if (status != "Running")
                     {
                         logger.Error("The tracking service is not running.");
+                        results.Dispose();
                         return false;
                     }
                 }
+                results.Dispose();
             }
             catch (Exception ex)
             {
@@ -217,6 +221,8 @@ namespace DalroTo.VelmeBex.EVTANEX
                     // cast throw and the result becomes an error.
                     int tpViewTrackingRegValue = (int)trackSubkey.GetValue("Tracking", -1);
                     int ppTrackingRegValue = (int)ppSubKey.GetValue("Tracking", -1);
+                    trackSubkey.Close();
+                    ppSubKey.Close();
                     logger.Info("ppTrackingRegValue {0}", ppTrackingRegValue);
                     logger.Info("tpViewTrackingRegValue {0}", tpViewTrackingRegValue);
 
@@ -286,6 +292,8 @@ namespace DalroTo.VelmeBex.EVTANEX
                     trackSubkey.SetValue("Tracking", 0);
                     ppSubKey.SetValue("Tracking", 0);
                 }
+                trackSubkey.Close();
+                ppSubKey.Close();
             }
             catch (Exception ex)
             {

@@ -100,8 +100,8 @@ namespace DalroTo.VelmeBex.EVTANEX
             }
             catch (Exception ex)
             {
-                // The first three failed queries return null without logging; only later failures
-                // are logged, and all of them return null.
+                // Every failed query is logged and returns null.
+                logger.Error("Error retrieving results. Exception: " + ex.Message);
                 if (m_tryWmi < 3)            // counts failed WMI queries
                 {
                     m_tryWmi++;
@@ -109,7 +109,6 @@ namespace DalroTo.VelmeBex.EVTANEX
                 }
                 else
                 {
-                    logger.Error("Error retrieving results. Exception: " + ex.Message);
                     return null;
                 }
             }

@@ -29,8 +29,8 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
             ObjectPickerFlags.DSOP_DOWNLEVEL_FLAGS downLevelType = ObjectPickerFlags.DSOP_DOWNLEVEL_FLAGS.DSOP_DOWNLEVEL_FILTER_COMPUTERS;
 
             this.scopeInitInfo.flType = (uint)targetedType;
-            this.scopeInitInfo.flScope = (uint)scope + 1u;
-            this.scopeInitInfo.FilterFlags.Uplevel.flBothModes = (uint)filterFlags + 1u;
+            this.scopeInitInfo.flScope = (uint)scope;
+            this.scopeInitInfo.FilterFlags.Uplevel.flBothModes = (uint)filterFlags;
             this.scopeInitInfo.FilterFlags.flDownlevel = (uint)downLevelType;
             // The group scope and filter bits are ORed onto the computer bits, so computers stay
             // selectable when groups are added.

@@ -100,17 +100,17 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                 RegistryKey regTpMExt = Registry.LocalMachine.OpenSubKey("Software\\Dalroto\\TPFMExt", true);
                 m_lastError = string.Empty;
 
+                // The name format is checked before any key is written; returning here leaves all
+                // keys unchanged.
+                if (this.m_PropPageADAMAccountControl.CheckNameFormat() == false)
+                {
+                    logger.Error("EVTANEX SetRegistryValues: " + this.m_PropPageADAMAccountControl.LdapName + " incorrect Usernameformat.");
+                    m_lastError = DalroTo.Common.Localization.LocalizedResources.GetString("FAIL_IncorrectUserNameFormat");
+                    return false;
+                }
+
                 if (regTpMSISAPIExtension != null)
                 {
-                    // The name format is checked only when the extension key exists; returning
-                    // here leaves all keys unchanged.
-                    if (this.m_PropPageADAMAccountControl.CheckNameFormat() == false)
-                    {
-                        logger.Error("EVTANEX SetRegistryValues: " + this.m_PropPageADAMAccountControl.LdapName + " incorrect Usernameformat.");
-                        m_lastError = DalroTo.Common.Localization.LocalizedResources.GetString("FAIL_IncorrectUserNameFormat");
-                        return false;
-                    }
-
                     regTpMSISAPIExtension.SetValue("LdapUser", this.m_PropPageADAMAccountControl.LdapName);
                     // A null password leaves the stored password as it is, so the account name can
                     // change without re-entering it.

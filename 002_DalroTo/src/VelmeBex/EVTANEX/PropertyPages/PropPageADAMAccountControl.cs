@@ -117,6 +117,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                     TB_URL.Text = taskMgrRegKey.GetValue("LdapUrl").ToString();
                     m_Url = TB_URL.Text;
                 }
+                taskMgrRegKey.Close();
             }
 
             // Filling the text boxes raises their TextChanged handlers, which set Dirty. This
@@ -171,8 +172,8 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
         private void openSelectUserDialog()
         {
             // This is kept outside the try so the catch can restore the Name of the last item
-            // reached.
-            string strName = string.Empty;
+            // reached, or the name shown before when no item was reached.
+            string strName = TB_Name.Text;
             try
             {
                 UserPicker uPicker = new UserPicker(true);

@@ -101,6 +101,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
 					// edit.
 					EDIT_DefaultUserPIN.Tag = 0;
 				}
+				tpAppKey.Close();
 			}
 			
 			// read barcode scan settings
@@ -121,16 +122,18 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
 				{
 					CB_ForcePinEntry_asDefault.Checked = (String.Compare(tpBarcodeKey.GetValue("ForcePinEntry").ToString(), "0") == 0) ? false : true;
 				}
+				tpBarcodeKey.Close();
 			}
 			
 			// read seccos settings
-			RegistryKey tpSecOSKey = Registry.LocalMachine.OpenSubKey("Software\\Dalroto\\EVTANEX\\SeccOS", true);
+			RegistryKey tpSecOSKey = Registry.LocalMachine.OpenSubKey("Software\\Dalroto\\EVTANEX\\SeccOS");
 			if (tpSecOSKey != null)
 			{
 				if (tpSecOSKey.GetValue("Activate") != null)
 				{
 					CB_SecOS.Checked = (String.Compare(tpSecOSKey.GetValue("Activate").ToString(), "0") == 0) ? false : true;
 				}
+				tpSecOSKey.Close();
 			}
 			
 			// Filling the controls above fires their change handlers, which mark the page dirty.

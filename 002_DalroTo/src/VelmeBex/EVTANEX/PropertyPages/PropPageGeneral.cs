@@ -171,6 +171,14 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                 // All three keys must exist; otherwise nothing on this page is written.
                 if (regTpMExt != null && regTpMSISAPIExtension != null && regTpMMC != null)
                 {
+                    // The name is checked before the job path is stored, so a bad name writes
+                    // nothing.
+                    if (this.m_PropPageGeneralControl.CheckNameFormat() == false)
+                    {
+                        logger.Error("EVTANEX SetRegistryValues: " + this.m_PropPageGeneralControl.IISAuthUser + " incorrect Usernameformat.");
+                        m_lastError = DalroTo.Common.Localization.LocalizedResources.GetString("FAIL_IncorrectUserNameFormat");
+                        return 0;
+                    }
                     if (!string.IsNullOrEmpty(m_PropPageGeneralControl.JobPath))
                     {
                         // Turns a relative or non-normalized path into a full one; if this changes
@@ -199,8 +207,6 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                         // after the worker finishes.
                         if (bCreateDir == true)
                         {
-                             // The job path is written before the user name check below, so a bad
-                             // user name can still leave a new job path stored.
                              regTpMExt.SetValue("JobPath", new_JobPath);
                              regTpMMC.SetValue("JobPath", new_JobPath);
                         }
@@ -218,12 +224,6 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                     else
                     {
                         m_lastError = DalroTo.Common.Localization.LocalizedResources.GetString("FAIL_EmptyString");
-                        return 0;
-                    }
-                    if (this.m_PropPageGeneralControl.CheckNameFormat() == false)
-                    {
-                        logger.Error("EVTANEX SetRegistryValues: " + this.m_PropPageGeneralControl.IISAuthUser + " incorrect Usernameformat.");
-                        m_lastError = DalroTo.Common.Localization.LocalizedResources.GetString("FAIL_IncorrectUserNameFormat");
                         return 0;
                     }
                     // As on the account page, a null password keeps the encrypted value already

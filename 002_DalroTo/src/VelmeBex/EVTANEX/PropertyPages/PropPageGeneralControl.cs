@@ -127,6 +127,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
             set
             {
                 m_IISAuthUser = value;
+                TB_Name.Text = value;
             }
         }
 
@@ -145,6 +146,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
             set
             {
                 m_IISAuthPwd = value;
+                TB_Password.Text = value;
             }
         }
 
@@ -188,6 +190,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                 // m_JobPath again.
                 TB_JobPath.Text = folderDlg.SelectedPath;
             }
+            folderDlg.Dispose();
         }
 
         private void BTN_BrowseForJobPath_Click(object sender, System.EventArgs e)
@@ -340,6 +343,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                     // A missing value is shown as zero.
                     MaxPrintJobAge = 0;
                 }			
+                key.Close();
             }
             // Runs after every control is filled because each assignment above raises a
             // TextChanged handler that sets Dirty to true; this line restores the caller's choice.

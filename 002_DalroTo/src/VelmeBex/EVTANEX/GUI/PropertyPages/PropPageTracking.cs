@@ -48,6 +48,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 			m_brWorker.RunWorkerAsync();
 			// Wartedialog starten
 			m_Progress.ShowDialog();
+			m_Progress.Dispose();
 		}
 
 		// Hier werden die Werte initialisiert
@@ -93,9 +94,11 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 				m_brWorker.RunWorkerAsync();
 				// Wartedialog starten
 				m_Progress.ShowDialog();
-				// The refresh runs even if the apply failed or was cancelled; only the message box
-				// in RunWorkerCompleted reports the failure.
+				m_Progress.Dispose();
+				// The refresh runs even if the apply failed or was cancelled; the message box in
+				// RunWorkerCompleted reports the failure and the result keeps the sheet open.
 				m_PPViewNode.StartRefresh();
+				return m_applystatus;
 			}
 			return true;
 		}
@@ -152,9 +155,6 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 
 			if (m_ThreadStatus == 0 )
 			{
-				m_PropPageTrackingControl = new PropPageTrackingControl( this, m_Server );
-				m_PropPageTrackingControl.Dock = DockStyle.Fill;
-				Control = m_PropPageTrackingControl;
 				// Cancellation is checked only after the work is done, so cancel does not stop a
 				// load or apply that is already running; it only marks the result as cancelled.
 				if (m_brWorker.CancellationPending)
@@ -189,8 +189,16 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 			// Runs on the thread that started the worker, so the dialog and the parent sheet can
 			// be used here.
 			m_Progress.Hide();
+			if (e.Error != null)
+			{
+				logger.Error(e.Error.ToString());
+			}
 			if (m_ThreadStatus == 0 )
 			{
+				// The page's control is made here, on the thread that started the worker.
+				m_PropPageTrackingControl = new PropPageTrackingControl( this, m_Server );
+				m_PropPageTrackingControl.Dock = DockStyle.Fill;
+				Control = m_PropPageTrackingControl;
 				if (e.Cancelled == true)
 				{
 					logger.Info("Init tracking property pages was cancelled");

@@ -428,6 +428,8 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
                 mbp.Text = this.m_ThreadServerError;
                 this.m_ParentPropPage.ParentSheet.ShowDialog(mbp);
             }
+            // The search is over, so a later cancel goes to the database search.
+            this.m_brWorkerServer = null;
             this.SetGUISearchingMode(false);
             // The database list stays disabled until a server is picked, which starts the database
             // search.
