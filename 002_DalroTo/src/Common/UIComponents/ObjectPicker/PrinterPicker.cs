@@ -126,6 +126,8 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 Marshal.StructureToPtr(openStruct, p, false);
                 System.Runtime.InteropServices.ComTypes.IDataObject dataObj;
                 commonQuery.OpenQueryWindow(parentWindow, p, out dataObj);
+                // Frees the unmanaged copies of the string fields that StructureToPtr made.
+                Marshal.DestroyStructure(p1, typeof(ObjectPickerTypes.DSQUERYINITPARAMS));
                 if (dataObj != null)
                 {
                     CommonQueryResult(dataObj);
