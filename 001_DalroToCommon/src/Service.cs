@@ -807,7 +807,10 @@ namespace DalroTo.Common
         if (inParams != null)
         {
           List<string> dependencies = ListDependencies(serviceName);
-          dependencies.Add(serviceDependency);
+          if (dependencies.Contains(serviceDependency))
+            logger.Info("Service '{0}' already depends on '{1}'.", serviceName, serviceDependency);
+          else
+            dependencies.Add(serviceDependency);
           inParams["ServiceDependencies"] = dependencies.ToArray();
           outParams = managementObject.InvokeMethod("Change", inParams, null);
           if (outParams != null)

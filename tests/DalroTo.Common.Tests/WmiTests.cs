@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Management;
 using System.ServiceProcess;
 using Microsoft.Win32;
 using Xunit;
@@ -138,6 +139,8 @@ namespace DalroTo.Common.Tests
             {
                 const string key = @"SYSTEM\CurrentControlSet\Services\TPFMSvc";
                 Registry.LocalMachine.CreateSubKey(key).SetValue("DependOnService", new[] { "Spooler" }, RegistryValueKind.MultiString);
+                Assert.True(Service.AddDependencyWMI("TPFMSvc", "Spooler"));
+                Assert.Equal(new[] { "Spooler" }, new ManagementObject("Win32_Service.Name='TPFMSvc'")["ServiceDependencies"]);
                 Assert.True(Service.AddDependencyWMI("TPFMSvc", "TPTrackSvc"));
                 Registry.LocalMachine.DeleteSubKeyTree(key);
                 foreach (string dependency in new[] { "Spooler", "TPTrackSvc" })
