@@ -145,7 +145,7 @@ namespace DalroTo.Common
 				uint hDefKey = GetDefKeyFromRegistryHive(rootKey);
                 
 				string methodName = null;
-                string inParameterName = null;
+                string outParameterName = null;
 
                 // Only these four kinds are mapped. Binary shares uValue with DWord and
                 // MultiString shares sValue with String, because those are the provider's
@@ -154,24 +154,24 @@ namespace DalroTo.Common
                 {
                     case RegistryValueKind.String:
                     methodName = "GetStringValue";
-						inParameterName = "sValue";
+						outParameterName = "sValue";
                     break;
                     case RegistryValueKind.DWord:
 					methodName = "GetDWORDValue";
-						inParameterName = "uValue";
+						outParameterName = "uValue";
                     break;
                     case RegistryValueKind.MultiString:
 					methodName = "GetMultiStringValue";
-						inParameterName = "sValue";
+						outParameterName = "sValue";
                     break;
                     case RegistryValueKind.Binary:
 					methodName = "GetBinaryValue";
-						inParameterName = "uValue";
+						outParameterName = "uValue";
                     break;
                     default:
-					string notSupportedException = string.Format("The RegistryValueKind '{0}' is not supported.", valueKind);
-					logger.Error(notSupportedException);
-					throw new Exception(notSupportedException);
+					string errorMessage = string.Format("The RegistryValueKind '{0}' is not supported.", valueKind);
+					logger.Error(errorMessage);
+					throw new Exception(errorMessage);
                 }
 
 				// Parameter prepares.
@@ -221,9 +221,9 @@ namespace DalroTo.Common
 
                 if (wmiReturnCode == 0u)
                 {
-					logger.Info("Get out parameter '{0}'.", inParameterName);
+					logger.Info("Get out parameter '{0}'.", outParameterName);
 
-                    returnValue = outParams.GetPropertyValue(inParameterName);
+                    returnValue = outParams.GetPropertyValue(outParameterName);
 
                     if (returnValue == null)
                     {
@@ -274,9 +274,7 @@ namespace DalroTo.Common
 			{
 				object valueObject = GetValue(rootKey, subKeyPath, valueName, RegistryValueKind.String, defaultValue);
 
-				string stringValue = valueObject as string;
-
-				return stringValue;
+				return valueObject as string;
 			}
 			finally
 			{
@@ -294,11 +292,11 @@ namespace DalroTo.Common
 			{
 				object valueObject = GetValue(rootKey, subKeyPath, valueName, RegistryValueKind.MultiString, defaultValue);
 
-				string[] valueNamesArray = valueObject as string[];
+				string[] stringArray = valueObject as string[];
 
-				if (valueNamesArray != null) { logger.Info("{0} item(s) in '{1}'.", valueNamesArray.Length, valueName); }
+				if (stringArray != null) { logger.Info("{0} item(s) in '{1}'.", stringArray.Length, valueName); }
 
-				return valueNamesArray;
+				return stringArray;
 			}
 			finally
 			{
@@ -344,9 +342,7 @@ namespace DalroTo.Common
 
 				// Unboxing works for the default, which is boxed as a uint, and throws if the
 				// provider returns anything other than a UInt32.
-				uint valueDWordUInt32 = (UInt32)valueObject;
-
-				return valueDWordUInt32;
+				return (uint)valueObject;
 			}
 			finally
 			{
@@ -403,9 +399,7 @@ namespace DalroTo.Common
 			{
 				object valueObject = GetValue(rootKey, subKeyPath, valueName, RegistryValueKind.Binary, defaultValue);
 
-				byte[] valueBinaryByteArray = valueObject as byte[];
-
-				return valueBinaryByteArray;
+				return valueObject as byte[];
 			}
 			finally
 			{
@@ -792,9 +786,9 @@ namespace DalroTo.Common
 
                 // An empty key may come back with a null sNames, which throws below rather than
                 // returning an empty array.
-                object valueNames = outParams.GetPropertyValue(parameter);
+                object subKeyNames = outParams.GetPropertyValue(parameter);
 
-                if (valueNames == null)
+                if (subKeyNames == null)
                 {
                     string errorMessage = string.Format("The value for '{0}' is null.", parameter);
 
@@ -802,9 +796,9 @@ namespace DalroTo.Common
                     throw new Exception(errorMessage);
                 }
 
-                string[] valueNamesArray = valueNames as string[];
+                string[] subKeyNamesArray = subKeyNames as string[];
 
-                if (valueNamesArray == null)
+                if (subKeyNamesArray == null)
                 {
                     string errorMessage = string.Format("The value for '{0}' is not an string array.", parameter);
 
@@ -812,9 +806,9 @@ namespace DalroTo.Common
                     throw new Exception(errorMessage);
                 }
 
-                logger.Info("Subkey names count: '{0}'", valueNamesArray.Length);
+                logger.Info("Subkey names count: '{0}'", subKeyNamesArray.Length);
 
-                return valueNamesArray;
+                return subKeyNamesArray;
             }
             finally
             {
