@@ -16,7 +16,7 @@ namespace DalroTo.Common
         /// <summary>
         /// The BaseLogger.
         /// </summary>
-        static DalroTo.Common.BaseLogger logger = new DalroTo.Common.BaseLogger("DalroTo.Common", "SystemHelper");
+        private static BaseLogger logger = new BaseLogger("DalroTo.Common", "SystemHelper");
 
         /// <summary>
         /// Log assembly versions.
@@ -74,7 +74,7 @@ namespace DalroTo.Common
             }
             catch (Exception exc)
             {
-                DalroTo.Common.SystemHelper.logger.Error(exc);
+                logger.Error(exc);
                 return false;
             }
             finally
@@ -127,7 +127,7 @@ namespace DalroTo.Common
             }
             catch (Exception exc)
             {
-                DalroTo.Common.SystemHelper.logger.Error(exc);
+                logger.Error(exc);
                 return false;
             }
             finally
@@ -186,7 +186,7 @@ namespace DalroTo.Common
             }
             catch (Exception exc)
             {
-                DalroTo.Common.SystemHelper.logger.Error(exc);
+                logger.Error(exc);
                 return false;
             }
             finally
@@ -1179,9 +1179,9 @@ namespace DalroTo.Common
                 return 0;
             }
 
-            foreach (ManagementObject freeSpace in moc)
+            foreach (ManagementObject logicalDisk in moc)
             {
-                var freeSpaceObj = WmiHelper.GetProperty(freeSpace, "FreeSpace", 0UL);
+                var freeSpaceObj = WmiHelper.GetProperty(logicalDisk, "FreeSpace", 0UL);
                 long space = 0;
 
                 try
@@ -1622,7 +1622,7 @@ namespace DalroTo.Common
             }
             catch (System.Net.Sockets.SocketException exSocket)
             {
-                if (exSocket.ErrorCode == 10048)
+                if (exSocket.SocketErrorCode == System.Net.Sockets.SocketError.AddressAlreadyInUse)
                 {
                     logger.Info("Port is in use.");
                     return true;
@@ -1848,15 +1848,15 @@ namespace DalroTo.Common
 
                 foreach (ManagementBaseObject os in osCollection)
                 {
-                    var oStype = os.GetPropertyValue("OSType");
-                    if (oStype == null)
+                    var osTypeObj = os.GetPropertyValue("OSType");
+                    if (osTypeObj == null)
                     {
                         logger.Error("The OSType is null.");
                         return false;
                     }
-                    logger.Info("OSType: '{0}'", oStype);
+                    logger.Info("OSType: '{0}'", osTypeObj);
 
-                    ushort osType = Convert.ToUInt16(oStype);
+                    ushort osType = Convert.ToUInt16(osTypeObj);
                     System.PlatformID platformId;
                     switch (osType)
                     {
@@ -2005,8 +2005,7 @@ namespace DalroTo.Common
                     return null;
                 }
 
-                var retVal = DeserializeXmlObject(data, objectType);
-                return retVal;
+                return DeserializeXmlObject(data, objectType);
             }
             finally
             {
