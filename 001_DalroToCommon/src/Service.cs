@@ -298,7 +298,7 @@ namespace DalroTo.Common
         }
 
         int waitTime;
-        bool b_Started = false;
+        bool started = false;
         // Two start attempts: the first after 100 ms, the second after 1000 ms, so the old process
         // gets a little time to exit before the second try.
         for (int i = 1; i < 3; i++)
@@ -322,12 +322,12 @@ namespace DalroTo.Common
 
           if (Start(wmiCredentials, serviceName))
           {
-            b_Started = true;
+            started = true;
             break;
           }
         }
 
-        if (!b_Started)
+        if (!started)
           return false;
 
         // Each dependent gets a full Restart, which also restarts its own running dependents. A
@@ -1006,7 +1006,7 @@ namespace DalroTo.Common
 
       if (!CheckExist(serviceName))
       {
-        logger.Trace("RemoveDependency...finished.");
+        logger.Trace("ListDependencies...finished.");
         return new List<string>();
       }
 

@@ -11,7 +11,7 @@ namespace DalroTo.Common.NativeMethods
     public class Winspool
     {
         public const int PORT_TYPE_LOCAL = 0x00000001;
-        public const int PORT_CONFIG_VER3 = (3);
+        public const int PORT_CONFIG_VER3 = 3;
 
         public struct PRINTER_DEFAULTS
         {
@@ -228,7 +228,7 @@ namespace DalroTo.Common.NativeMethods
             logger.Trace("Enter CheckPrinterAvailability().");
             if (string.IsNullOrEmpty(printerName))
             {
-                logger.Error("" +
+                logger.Error(
                     "The parameter 'printerName' is null or empty.");
                 logger.Trace("Leave CheckPrinterAvailability().");
                 return false;
