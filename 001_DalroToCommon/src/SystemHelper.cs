@@ -390,19 +390,19 @@ namespace DalroTo.Common
                 commandLine = string.Empty;
             }
 
-            string WorkingDirectory;
+            string workingDirectory;
             try
             {
-                WorkingDirectory = Path.GetDirectoryName(application);
+                workingDirectory = Path.GetDirectoryName(application);
             }
             catch (Exception)
             {
-                WorkingDirectory = string.Empty;
+                workingDirectory = string.Empty;
             }
 
             Process process = new Process();
             process.StartInfo.FileName = application;
-            process.StartInfo.WorkingDirectory = WorkingDirectory;
+            process.StartInfo.WorkingDirectory = workingDirectory;
             process.StartInfo.Arguments = commandLine;
             process.StartInfo.CreateNoWindow = true;
 
@@ -474,19 +474,19 @@ namespace DalroTo.Common
                 commandLine = string.Empty;
             }
 
-            string WorkingDirectory;
+            string workingDirectory;
             try
             {
-                WorkingDirectory = Path.GetDirectoryName(application);
+                workingDirectory = Path.GetDirectoryName(application);
             }
             catch (Exception)
             {
-                WorkingDirectory = string.Empty;
+                workingDirectory = string.Empty;
             }
 
             Process process = new Process();
             process.StartInfo.FileName = application;
-            process.StartInfo.WorkingDirectory = WorkingDirectory;
+            process.StartInfo.WorkingDirectory = workingDirectory;
             process.StartInfo.Arguments = commandLine;
             process.StartInfo.CreateNoWindow = true;
 
@@ -1164,7 +1164,7 @@ namespace DalroTo.Common
 
             if (string.IsNullOrEmpty(driveLetter))
             {
-                logger.Trace("Parameter 'wmiCredentials' is null or empty.");
+                logger.Trace("Parameter 'driveLetter' is null or empty.");
                 logger.Trace("GetFreeDiskSpace...finished.");
                 return 0;
             }
