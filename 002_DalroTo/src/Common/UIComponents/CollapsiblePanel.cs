@@ -1,13 +1,8 @@
-using
-  System;
-using
-  System.Collections;
-using
-  System.Collections.Generic;
-using
-  System.Drawing;
-using
-  System.Windows.Forms;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace DalroTo.Common.UIComponents
 {
@@ -104,11 +99,11 @@ namespace DalroTo.Common.UIComponents
       }
 
       public event TaskChangedEventHandler Changed;
-      protected void raise_Changed(Task value0)
+      protected void raise_Changed(Task sender)
       {
         TaskChangedEventHandler l_event = Changed;
         if (l_event != null)
-          l_event(value0);
+          l_event(sender);
       }
 
     } // end type Task : Object
@@ -132,43 +127,43 @@ namespace DalroTo.Common.UIComponents
 
     #region events
     public event PanelCollapsedEventHandler Collapsed;
-    protected void raise_Collapsed(CollapsiblePanel value0)
+    protected void raise_Collapsed(CollapsiblePanel sender)
     {
       PanelCollapsedEventHandler l_event = Collapsed;
       if (l_event != null)
-        l_event(value0);
+        l_event(sender);
     }
 
     public event PanelExpandedEventHandler Expanded;
-    protected void raise_Expanded(CollapsiblePanel value0)
+    protected void raise_Expanded(CollapsiblePanel sender)
     {
       PanelExpandedEventHandler l_event = Expanded;
       if (l_event != null)
-        l_event(value0);
+        l_event(sender);
     }
 
     public event PanelTaskClickedEventHandler TaskClicked;
-    protected void raise_TaskClicked(CollapsiblePanel value0, CollapsiblePanel.Task value1)
+    protected void raise_TaskClicked(CollapsiblePanel sender, CollapsiblePanel.Task task)
     {
       PanelTaskClickedEventHandler l_event = TaskClicked;
       if (l_event != null)
-        l_event(value0, value1);
+        l_event(sender, task);
     }
 
     public event PanelHelpClickedEventHandler HelpClicked;
-    protected void raise_HelpClicked(CollapsiblePanel value0)
+    protected void raise_HelpClicked(CollapsiblePanel sender)
     {
       PanelHelpClickedEventHandler l_event = HelpClicked;
       if (l_event != null)
-        l_event(value0);
+        l_event(sender);
     }
 
     public event PanelItemsSizeChangedEventHandler ItemsSizeChanged;
-    protected void raise_ItemsSizeChanged(CollapsiblePanel value0)
+    protected void raise_ItemsSizeChanged(CollapsiblePanel sender)
     {
       PanelItemsSizeChangedEventHandler l_event = ItemsSizeChanged;
       if (l_event != null)
-        l_event(value0);
+        l_event(sender);
     }
     #endregion
 
@@ -501,7 +496,7 @@ namespace DalroTo.Common.UIComponents
       {
         showAnimation = true;
 
-        borderStyle = (PanelBorderStyle)(PanelBorderStyle.TaskBorder | PanelBorderStyle.FrameBorder);
+        borderStyle = PanelBorderStyle.TaskBorder | PanelBorderStyle.FrameBorder;
         borderPen = new Pen(SystemColors.WindowFrame);
 
         expandedHeight = 0;

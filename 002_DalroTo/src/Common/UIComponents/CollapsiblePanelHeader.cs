@@ -30,8 +30,8 @@ namespace DalroTo.Common.UIComponents
 
 		protected const uint VerticalSpacing = 3;	// spacing between glyphs
 		protected const uint ControlPadding = 5;	// padding between controls
-		protected const uint GlypHeight = 16;
-		protected const uint GlypWidth = 16;
+		protected const uint GlyphHeight = 16;
+		protected const uint GlyphWidth = 16;
 		protected const uint BaseMinHeight = 24;
 
 		protected const string PanelName = "gradientPanel";
@@ -78,8 +78,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				GradientPanel gp = (GradientPanel)Controls[PanelName];
-				bool gradientEnabled = gp.GradientEnabled;
-				return gradientEnabled;
+				return gp.GradientEnabled;
 			}
 			set
 			{
@@ -100,8 +99,7 @@ namespace DalroTo.Common.UIComponents
 				PictureBox pb = (PictureBox)GetControl(PicStateName);
 				// The Tag holds the "show" flag that UpdatePanelHeader reads to decide visibility
 				// and layout. It must always be a bool, or the casts there throw.
-				bool show = (bool)pb.Tag; // hack do not use this anymore
-				return show;
+				return (bool)pb.Tag; // hack do not use this anymore
 			}
 			set
 			{
@@ -120,8 +118,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				PictureBox pb = (PictureBox)GetControl(PicAddName);
-				bool show = (bool)pb.Tag; // hack do not use this anymore
-				return show;
+				return (bool)pb.Tag; // hack do not use this anymore
 			}
 			set
 			{
@@ -139,8 +136,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				PictureBox pb = (PictureBox)GetControl(PicAddName);
-				Image img = pb.Image;
-				return img;
+				return pb.Image;
 			}
 			set
 			{
@@ -158,8 +154,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				LinkLabelHotKey ll = (LinkLabelHotKey)GetControl(LblBoldName);
-				string text = ll.Text;
-				return text;
+				return ll.Text;
 			}
 			set
 			{
@@ -181,8 +176,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				LinkLabelHotKey ll = (LinkLabelHotKey)GetControl(LblNormalName);
-				string text = ll.Text;
-				return text;
+				return ll.Text;
 			}
 			set
 			{
@@ -202,8 +196,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				PictureBox pb = (PictureBox)GetControl(PicHelpName);
-				bool show = (bool)pb.Tag; // hack do not use this anymore
-				return show;
+				return (bool)pb.Tag; // hack do not use this anymore
 			}
 			set
 			{
@@ -221,8 +214,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				PictureBox pb = (PictureBox)GetControl(PicHelpName);
-				Image img = pb.Image;
-				return img;
+				return pb.Image;
 			}
 			set
 			{
@@ -240,8 +232,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				LinkLabelHotKey ll = (LinkLabelHotKey)GetControl(LblHelpName);
-				string text = ll.Text;
-				return text;
+				return ll.Text;
 			}
 			set
 			{
@@ -256,8 +247,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				bool isThePanelCollapsed = isCollapsed;
-				return isThePanelCollapsed;
+				return isCollapsed;
 			}
 		}
 
@@ -267,8 +257,7 @@ namespace DalroTo.Common.UIComponents
 			{
 				// The field is an int, so a value above int.MaxValue set here wraps to a negative
 				// number, which the layout treats the same as 0.
-				uint prefHeight = (uint)this.preferredHeight;
-				return prefHeight;
+				return (uint)this.preferredHeight;
 			}
 			set
 			{
@@ -282,8 +271,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				bool isTheCollapseModeEnabled = isCollapseEnabled;
-				return isTheCollapseModeEnabled;
+				return isCollapseEnabled;
 			}
 			set
 			{
@@ -292,18 +280,18 @@ namespace DalroTo.Common.UIComponents
 				// default arrow.
 				this.isCollapseEnabled = value;
 				GradientPanel gp = (GradientPanel)Controls[PanelName];
-				PictureBox pbSg = (PictureBox)GetControl(PicStateName);
-				PictureBox pbAg = (PictureBox)GetControl(PicAddName);
-				LinkLabelHotKey llBt = (LinkLabelHotKey)GetControl(LblBoldName);
-				LinkLabelHotKey llBt2 = (LinkLabelHotKey)GetControl(LblNormalName);
+				PictureBox pbState = (PictureBox)GetControl(PicStateName);
+				PictureBox pbAdd = (PictureBox)GetControl(PicAddName);
+				LinkLabelHotKey llBold = (LinkLabelHotKey)GetControl(LblBoldName);
+				LinkLabelHotKey llNormal = (LinkLabelHotKey)GetControl(LblNormalName);
 				this.Cursor =
 					gp.Cursor =
-					pbSg.Cursor =
-					pbAg.Cursor = (!value) ? Cursors.Default : Cursors.Hand;
-				llBt.AlternateCursor =
-					llBt2.AlternateCursor = (value) ? null : Cursors.Default;
-				llBt.TabStop = value;
-				llBt2.TabStop = value;
+					pbState.Cursor =
+					pbAdd.Cursor = (!value) ? Cursors.Default : Cursors.Hand;
+				llBold.AlternateCursor =
+					llNormal.AlternateCursor = (value) ? null : Cursors.Default;
+				llBold.TabStop = value;
+				llNormal.TabStop = value;
 			}
 		}
 
@@ -311,7 +299,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// If InitializeComponent throws, for example on a missing resource image, the
 			// half-built control is disposed before the exception propagates.
-			bool success = default(bool);
+			bool success = false;
 			try
 			{
 				this.isCollapsed = false;
@@ -439,8 +427,8 @@ namespace DalroTo.Common.UIComponents
 			//
 			UInt32 controlVerticalPosition = 0;
 			UInt32 controlHorizontalPosition = 0;
-			UInt32 curControlsHeight = GlypHeight;
-			UInt32 curControlsWidth = GlypWidth;
+			UInt32 curControlsHeight = GlyphHeight;
+			UInt32 curControlsWidth = GlyphWidth;
 			UInt32 contentMinWidth = 0;
 
 			picStateGlyph.Name = PicStateName;
@@ -592,8 +580,7 @@ namespace DalroTo.Common.UIComponents
 				return null;
 
 			GradientPanel gp = (GradientPanel)Controls[PanelName];
-			object retControl = gp.Controls[controlName];
-			return retControl;
+			return gp.Controls[controlName];
 		}
 
 		protected override void OnResize(EventArgs e)
@@ -606,8 +593,8 @@ namespace DalroTo.Common.UIComponents
 		protected void UpdatePanelHeader()
 		{
 			UInt32 curWidth = 0;
-			// 24 matches BaseMinHeight and is the floor of the computed height before DPI scaling.
-			Size minSize = new Size(0, 24);
+			// BaseMinHeight is the floor of the computed height before DPI scaling.
+			Size minSize = new Size(0, (int)BaseMinHeight);
 			GradientPanel gradientPanel = (GradientPanel)Controls[PanelName];
 			PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
 			PictureBox picAddGlyph = (PictureBox)GetControl(PicAddName);
@@ -650,8 +637,7 @@ namespace DalroTo.Common.UIComponents
 			// Falls back to 96 when no desktop DC can be obtained. For example, at 144 DPI a
 			// height of 24 becomes 24*144/96 = 36.
 			int defaultDPI = 96;
-			IntPtr hDC = IntPtr.Zero;
-			hDC = User32.GetWindowDC(User32.GetDesktopWindow());
+			IntPtr hDC = User32.GetWindowDC(User32.GetDesktopWindow());
 			if (hDC != IntPtr.Zero)
 			{
 				defaultDPI = Gdi32.GetDeviceCaps(hDC, Gdi32.LOGPIXELSY);
@@ -668,9 +654,8 @@ namespace DalroTo.Common.UIComponents
 				int curHeight = (preferredHeight <= 0) ? minSize.Height : preferredHeight;
 				curWidth += ControlPadding;
 				picStateGlyph.Visible = true;
-				// The glyph is centred using a fixed 16 that matches GlypHeight, not the control's
-				// actual height.
-				picStateGlyph.Location = new Point((int)curWidth, curHeight/2 - 16/2);
+				// The glyph is centred using GlyphHeight, not the control's actual height.
+				picStateGlyph.Location = new Point((int)curWidth, curHeight/2 - (int)GlyphHeight/2);
 				curWidth += (uint)picStateGlyph.Width;
 			}
 			else
@@ -682,7 +667,7 @@ namespace DalroTo.Common.UIComponents
 				int curHeight = (preferredHeight <= 0) ? minSize.Height : preferredHeight;
 				curWidth += ControlPadding;
 				picAddGlyph.Visible = true;
-				picAddGlyph.Location = new Point((int)curWidth, curHeight/2 - 16/2);
+				picAddGlyph.Location = new Point((int)curWidth, curHeight/2 - (int)GlyphHeight/2);
 				curWidth += (uint)picAddGlyph.Width;
 			}
 			else
