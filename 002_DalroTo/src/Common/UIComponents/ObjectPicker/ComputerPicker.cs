@@ -1,10 +1,5 @@
 using System;
-
-
-
-
 using System.Runtime.InteropServices;
-
 
 namespace DalroTo.Common.UIComponents.ObjectPicker
 {
@@ -92,8 +87,7 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
             }
 
             // Call to the main function to show the ObjectPicker
-            ADItem[] refItems = ShowPicker(parentWindow);
-            return refItems;
+            return ShowPicker(parentWindow);
         }
     }
 }

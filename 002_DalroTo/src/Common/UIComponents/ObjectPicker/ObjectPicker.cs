@@ -59,8 +59,8 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
             // Cleared before anything can fail, so a failed Init never leaves an older instance
             // that ShowPicker would still use.
             objectPickerInstance = null;
-            IntPtr p = IntPtr.Zero;
-            IntPtr p2 = IntPtr.Zero;
+            IntPtr pScopeInfo = IntPtr.Zero;
+            IntPtr pInitInfo = IntPtr.Zero;
 
             // Initialize.
             bool structureMemoryList = false;
@@ -69,15 +69,15 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
             bool structureMemoryDialog = false;
             try {
                 // Allocate unmanaged memory to embedd scope information.
-                p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSOP_SCOPE_INIT_INFO)));
-                // p2 will hold a DSOP_INIT_INFO whose aDsScopeInfos points into p. Both buffers
+                pScopeInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSOP_SCOPE_INIT_INFO)));
+                // pInitInfo will hold a DSOP_INIT_INFO whose aDsScopeInfos points into pScopeInfo. Both buffers
                 // therefore have to stay alive together.
-                p2 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSOP_INIT_INFO)));
+                pInitInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSOP_INIT_INFO)));
 
                 // Marshal the managed structure to unmanaged memory.
-                Marshal.StructureToPtr(scopeInfo, p, false);
+                Marshal.StructureToPtr(scopeInfo, pScopeInfo, false);
                 // Set only after the copy has succeeded. An exception inside StructureToPtr leaves
-                // the flag false, so only FreeHGlobal runs for p.
+                // the flag false, so only FreeHGlobal runs for pScopeInfo.
                 structureMemoryList = true;
 
                 ObjectPickerTypes.DSOP_INIT_INFO opInitInfo = new ObjectPickerTypes.DSOP_INIT_INFO();
@@ -91,7 +91,7 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 opInitInfo.cDsScopeInfos = 1;
                 
                 // Pointer to an array of DSOP_SCOPE_INIT_INFO structures.
-                opInitInfo.aDsScopeInfos = p;
+                opInitInfo.aDsScopeInfos = pScopeInfo;
                 
                 // Check if single selection mode.
                 if(singleSelection == true) {
@@ -112,8 +112,8 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 opInitInfo.apwzAttributeNames = IntPtr.Zero;
 
                 // Marshal the managed object picker to unmanaged memory.
-                Marshal.StructureToPtr(opInitInfo, p2, false);
-                // From here on the finally block has to destroy the structure in p2 before freeing
+                Marshal.StructureToPtr(opInitInfo, pInitInfo, false);
+                // From here on the finally block has to destroy the structure in pInitInfo before freeing
                 // it.
                 structureMemoryDialog = true;
 
@@ -123,7 +123,7 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 objectPickerInstance = (IDsObjectPicker) new ObjectPickerDialog();
                 // Both buffers are freed in the finally block as soon as Initialize returns. The
                 // dialog has to take everything it needs from them during this call.
-                objectPickerInstance.Initialize(p2);
+                objectPickerInstance.Initialize(pInitInfo);
             }
             catch(Exception exp) {
                 // Clean-up the instance due to the exception.
@@ -142,23 +142,23 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 throw exp;
             }
             finally {
-                // p2 is released before p because the structure in p2 refers to p. Either order
-                // frees the memory, but this one never leaves p2 pointing to memory that is
+                // pInitInfo is released before pScopeInfo because the structure in pInitInfo refers to pScopeInfo. Either order
+                // frees the memory, but this one never leaves pInitInfo pointing to memory that is
                 // already gone.
                 if(structureMemoryDialog == true) {
                     // Free the previously allocated memory block.
-                    Marshal.DestroyStructure(p2, typeof(ObjectPickerTypes.DSOP_INIT_INFO));
+                    Marshal.DestroyStructure(pInitInfo, typeof(ObjectPickerTypes.DSOP_INIT_INFO));
                 }
-                if(p2 != IntPtr.Zero) {
-                    Marshal.FreeHGlobal(p2);
+                if(pInitInfo != IntPtr.Zero) {
+                    Marshal.FreeHGlobal(pInitInfo);
                 }
 
                 if(structureMemoryList == true) {
                     // Free the previously allocated memory block.
-                    Marshal.DestroyStructure(p, typeof(ObjectPickerTypes.DSOP_SCOPE_INIT_INFO));
+                    Marshal.DestroyStructure(pScopeInfo, typeof(ObjectPickerTypes.DSOP_SCOPE_INIT_INFO));
                 }
-                if(p != IntPtr.Zero) {
-                    Marshal.FreeHGlobal(p);
+                if(pScopeInfo != IntPtr.Zero) {
+                    Marshal.FreeHGlobal(pScopeInfo);
                 }
             }
         }
@@ -255,14 +255,12 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 lockedMemory = Kernel32.GlobalLock(medium.unionmember);
                 ptr = lockedMemory.ToInt64();
 
-                IntPtr ptr1 = new IntPtr(ptr);
-
                 // The format for the buffer returned is:
                 //   A ULONG indicating the number of selections, then an array of sizeof(DS_SELECTION)
                 //   and data associated with the structure if any is available.
 
                 // The first ULONG indicates the number of DS_SELECTION items held.
-                int amount = Marshal.ReadInt32(ptr1);
+                int amount = Marshal.ReadInt32(lockedMemory);
                 // An empty selection returns null like a cancel. The finally block still unlocks
                 // and releases the medium.
                 if(amount == 0) {
@@ -330,12 +328,12 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
 
 		[ComImport, Guid("ab50dec0-6f1d-11d0-a1c4-00aa00c16e65"), 
 		InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIUnknown)]
-		protected interface IID_ICommonQuery {
+		protected interface ICommonQuery {
 			/// <summary>
 			/// As with IDsObjectPicker, the single method's position in the vtable is what binds it
 			/// to the native call.
 			/// </summary>
-			void OpenQueryWindow(IntPtr __unnamed000, IntPtr __unnamed001, out System.Runtime.InteropServices.ComTypes.IDataObject __unnamed002);
+			void OpenQueryWindow(IntPtr hwndParent, IntPtr pQueryWnd, out System.Runtime.InteropServices.ComTypes.IDataObject ppDataObject);
 		}
 	}
 }

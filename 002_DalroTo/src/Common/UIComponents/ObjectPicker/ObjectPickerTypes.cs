@@ -89,7 +89,7 @@ namespace DalroTo.Common.UIComponents.ObjectPicker {
         [StructLayout(LayoutKind.Sequential)]
         public struct OPENQUERYWINDOW {
             public uint cbStruct;
-            public ObjectPickerFlags.QQWF_FLAGS dwFlags;
+            public ObjectPickerFlags.OQWF_FLAGS dwFlags;
             public Guid clsidHandler;
             public IntPtr pHandlerParameters;
             public Guid clsidDefaultForm;

@@ -45,7 +45,7 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
             formatetc.tymed = TYMED.TYMED_HGLOBAL;
 
             IntPtr ptr = IntPtr.Zero;
-            long l = 0;
+            long baseAddress = 0;
             bool isSTGMEDIUMAllocated = false;
             try
             {
@@ -56,15 +56,14 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 ptr = Kernel32.GlobalLock(stgmedium.unionmember);
                 // Name offsets in DSOBJECTNAMES are relative to the start of the locked block. For
                 // example, a base of 0x1000 plus offsetName 0x40 reads the path at 0x1040.
-                l = ptr.ToInt64();
-                IntPtr offset = new IntPtr(l);
-                ObjectPickerTypes.DSOBJECTNAMES objects = (ObjectPickerTypes.DSOBJECTNAMES)Marshal.PtrToStructure(offset, typeof(ObjectPickerTypes.DSOBJECTNAMES));
+                baseAddress = ptr.ToInt64();
+                ObjectPickerTypes.DSOBJECTNAMES objects = (ObjectPickerTypes.DSOBJECTNAMES)Marshal.PtrToStructure(ptr, typeof(ObjectPickerTypes.DSOBJECTNAMES));
                 m_PrinterEntry = new List<DirectoryEntry>();
                 // At most 500 entries are read, even when cItems reports more.
                 for (int index = 0; index < Math.Min((int)objects.cItems, 500); index++)
                 {
-                    IntPtr exposureNamePtr = new IntPtr(l + objects.aObjects[index].offsetName);
-                    String path = Marshal.PtrToStringUni(exposureNamePtr);
+                    IntPtr namePtr = new IntPtr(baseAddress + objects.aObjects[index].offsetName);
+                    String path = Marshal.PtrToStringUni(namePtr);
                     DirectoryEntry dirEntry = new DirectoryEntry(path);
                     m_PrinterEntry.Add(dirEntry);
                 }
@@ -97,13 +96,13 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
         {
             ObjectPickerTypes.OPENQUERYWINDOW openStruct = new ObjectPickerTypes.OPENQUERYWINDOW();
             ObjectPickerTypes.DSQUERYINITPARAMS queryInitParams = new ObjectPickerTypes.DSQUERYINITPARAMS();
-            IntPtr p = IntPtr.Zero;
-            IntPtr p1 = IntPtr.Zero;
+            IntPtr pOpenQueryWindow = IntPtr.Zero;
+            IntPtr pQueryInitParams = IntPtr.Zero;
             try
             {
                 // Both unmanaged blocks are freed in the finally block, even if the dialog throws.
-                p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.OPENQUERYWINDOW)));
-                p1 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSQUERYINITPARAMS)));
+                pOpenQueryWindow = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.OPENQUERYWINDOW)));
+                pQueryInitParams = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectPickerTypes.DSQUERYINITPARAMS)));
                 openStruct.cbStruct = (UInt32)Marshal.SizeOf(openStruct);
                 queryInitParams.cbStruct = (UInt32)Marshal.SizeOf(queryInitParams);
                 queryInitParams.dwFlags = ObjectPickerFlags.DSQPF_FLAGS.DSQPF_NOSAVE;
@@ -112,22 +111,22 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
                 queryInitParams.pPassword = "";
                 queryInitParams.pServer = "";
                 queryInitParams.pUserName = "";
-                openStruct.dwFlags = ObjectPickerFlags.QQWF_FLAGS.OQWF_OKCANCEL | ObjectPickerFlags.QQWF_FLAGS.OQWF_DEFAULTFORM | ObjectPickerFlags.QQWF_FLAGS.OQWF_REMOVEFORMS | ObjectPickerFlags.QQWF_FLAGS.OQWF_HIDEMENUS;
-                Guid IID = new Guid("8a23e65e-31c2-11d0-891c-00a024ab2dbb");
-                openStruct.clsidHandler = IID;
+                openStruct.dwFlags = ObjectPickerFlags.OQWF_FLAGS.OQWF_OKCANCEL | ObjectPickerFlags.OQWF_FLAGS.OQWF_DEFAULTFORM | ObjectPickerFlags.OQWF_FLAGS.OQWF_REMOVEFORMS | ObjectPickerFlags.OQWF_FLAGS.OQWF_HIDEMENUS;
+                Guid CLSID_DsQuery = new Guid("8a23e65e-31c2-11d0-891c-00a024ab2dbb");
+                openStruct.clsidHandler = CLSID_DsQuery;
                 Guid CLSID_PrinterForm = new Guid("b577f070-7ee2-11d0-913f-00aa00c16e65");
                 openStruct.clsidDefaultForm = CLSID_PrinterForm;
                 openStruct.pFormParameters = IntPtr.Zero;
-                Marshal.StructureToPtr(queryInitParams, p1, false);
-                openStruct.pHandlerParameters = p1;
-                IID_ICommonQuery commonQuery = (IID_ICommonQuery)new ObjectPicker.CommonQuery();
-                // openStruct is copied only after pHandlerParameters points at the filled p1.
+                Marshal.StructureToPtr(queryInitParams, pQueryInitParams, false);
+                openStruct.pHandlerParameters = pQueryInitParams;
+                ICommonQuery commonQuery = (ICommonQuery)new ObjectPicker.CommonQuery();
+                // openStruct is copied only after pHandlerParameters points at the filled pQueryInitParams.
                 // Edits made to either struct after its copy do not reach the dialog.
-                Marshal.StructureToPtr(openStruct, p, false);
+                Marshal.StructureToPtr(openStruct, pOpenQueryWindow, false);
                 System.Runtime.InteropServices.ComTypes.IDataObject dataObj;
-                commonQuery.OpenQueryWindow(parentWindow, p, out dataObj);
+                commonQuery.OpenQueryWindow(parentWindow, pOpenQueryWindow, out dataObj);
                 // Frees the unmanaged copies of the string fields that StructureToPtr made.
-                Marshal.DestroyStructure(p1, typeof(ObjectPickerTypes.DSQUERYINITPARAMS));
+                Marshal.DestroyStructure(pQueryInitParams, typeof(ObjectPickerTypes.DSQUERYINITPARAMS));
                 if (dataObj != null)
                 {
                     CommonQueryResult(dataObj);
@@ -144,13 +143,13 @@ namespace DalroTo.Common.UIComponents.ObjectPicker
             }
             finally
             {
-                if (p != IntPtr.Zero)
+                if (pOpenQueryWindow != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(p);
+                    Marshal.FreeHGlobal(pOpenQueryWindow);
                 }
-                if (p1 != IntPtr.Zero)
+                if (pQueryInitParams != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(p1);
+                    Marshal.FreeHGlobal(pQueryInitParams);
                 }
             }
             // This returns the shared static list, which the next call on any instance replaces.

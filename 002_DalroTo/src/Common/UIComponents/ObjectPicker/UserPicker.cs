@@ -167,13 +167,13 @@ namespace DalroTo.Common.UIComponents.ObjectPicker {
             }
 
             // Extract the names from the AD items.
-            int p = 0;
+            int index = 0;
             // Names keep the order of the returned items, so index i here matches index i from
             // ShowUserPickerAD.
             string[] names = new string[res.Length];
             foreach(ADItem item in res) {
-                names[p] = item.Name;
-                p++;
+                names[index] = item.Name;
+                index++;
             }
 
             return names;
