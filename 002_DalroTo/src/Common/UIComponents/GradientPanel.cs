@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 using System.Drawing;
 
 namespace DalroTo.Common.UIComponents
@@ -15,12 +14,10 @@ namespace DalroTo.Common.UIComponents
 		// Returns or sets whether to paint the gradient background
 		public Boolean GradientEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)] 
 			get
 			{
 				return gradientEnabled;
 			}
-			[param: MarshalAs(UnmanagedType.U1)] 
 			set
 			{
 				gradientEnabled = value;
@@ -57,4 +54,4 @@ namespace DalroTo.Common.UIComponents
 			brush.Dispose();
 		}
 	}
-};
+}

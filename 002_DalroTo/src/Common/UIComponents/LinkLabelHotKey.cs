@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 namespace DalroTo.Common.UIComponents
 {
@@ -39,8 +38,7 @@ namespace DalroTo.Common.UIComponents
 		}
 
 		// Set focus when activation Hotkey is hit
-		[return: MarshalAs(UnmanagedType.U1)]
-		protected override bool ProcessMnemonic([MarshalAs(UnmanagedType.U2)] char charCode)
+		protected override bool ProcessMnemonic(char charCode)
 		{
 			// If (this Control is Selectable && is a mnemonic
 			if (this.CanSelect && System.Windows.Forms.Control.IsMnemonic(charCode, this.Text))
@@ -66,4 +64,4 @@ namespace DalroTo.Common.UIComponents
 			}
 		}
 	}
-};
+}

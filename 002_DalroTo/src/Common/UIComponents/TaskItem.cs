@@ -45,7 +45,7 @@ namespace DalroTo.Common.UIComponents
 			{
 				// Hidden when null, and the label moves left into the image slot so no empty gap
 				// is shown.
-				picImage.Visible = value != null ? true : false;
+				picImage.Visible = value != null;
 				picImage.Image = value;
 				if (value == null)
 				{
@@ -53,9 +53,8 @@ namespace DalroTo.Common.UIComponents
 				}
 				else
 				{
-					// Keeps 5 pixels between the image and the label, matching
-					// ControlPaddingWidth.
-					lblTask.Left = picImage.Left + picImage.Width + 5;
+					// Keeps ControlPaddingWidth pixels between the image and the label.
+					lblTask.Left = picImage.Left + picImage.Width + (int)ControlPaddingWidth;
 				}
 				UpdateMinSize();
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 using System.Drawing;
 
 namespace DalroTo.Common.UIComponents
@@ -56,7 +55,6 @@ namespace DalroTo.Common.UIComponents
 		/// <returns><c>True</c> if any subtask is enabled, <c>false</c> otherwise.</returns>
 		public Boolean SubTasksEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				Boolean state = false;
@@ -74,7 +72,6 @@ namespace DalroTo.Common.UIComponents
 				}
 				return state;
 			}
-			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				Boolean tristateTrue = true;
@@ -278,7 +275,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			Name = "TaskItemList";
 			Cursor = Cursors.Hand;
-			MinimumSize = new Size(10, 10);
+			MinimumSize = new Size((int)InitialWidth, (int)InitialHeight);
 			BackColor = Color.Transparent;
 			DoubleBuffered = true;
 
@@ -293,8 +290,8 @@ namespace DalroTo.Common.UIComponents
 		protected void UpdateDimensions()
 		{
 			preferredHeight = 0;
-			int preferredWidth = 10;
-			int minimumHeight = 10;
+			int preferredWidth = (int)InitialWidth;
+			int minimumHeight = (int)InitialHeight;
 
 			if (mainTask != null)
 			{
@@ -335,7 +332,7 @@ namespace DalroTo.Common.UIComponents
 				preferredWidth = customMinWidth;
 			}
 			MinimumSize = new Size(preferredWidth, minimumHeight);
-			// An empty list keeps a 10x10 size because minimumHeight defaults to 10.
+			// An empty list keeps its initial size because minimumHeight defaults to InitialHeight.
 			this.Size = new Size(preferredWidth, (int) (preferredHeight > 0 ? preferredHeight : (UInt32) minimumHeight));
 		}
 
