@@ -102,39 +102,38 @@ namespace DalroTo.Common.Localization {
         /// </returns>
         protected static string GetLangConfig(bool skipModuleConfig, string callingAssembly) {
             // Read config from registry.
-            string keyNameLanguage = DalroToLangValName;
-            string restrictionName;
-            string restrictionNameDefault;
+            string assemblyPath;
+            string binaryName;
             string extension = String.Empty;
 
             // Get binary name (without extension)
-            restrictionName = restrictionNameDefault = callingAssembly;
+            assemblyPath = binaryName = callingAssembly;
             // A path without a directory separator yields no language at all. Even the global
             // registry keys are not read in that case.
-            int startIndex = restrictionNameDefault.LastIndexOf(Path.DirectorySeparatorChar);
+            int startIndex = binaryName.LastIndexOf(Path.DirectorySeparatorChar);
             if(startIndex < 0) {
                 return null;
             }
-            int extensionCharPosition = restrictionName.LastIndexOf('.');
+            int extensionCharPosition = assemblyPath.LastIndexOf('.');
             // A dot before the last directory separator belongs to a folder name, so the name then
             // counts as having no extension. For example, C:\App\Tool.exe gives the name "Tool" and
             // the extension ".exe", while C:\A.b\Tool gives the name "Tool" and an empty extension.
             if(extensionCharPosition < 0 || extensionCharPosition < startIndex) {
-                extensionCharPosition = restrictionName.Length;
+                extensionCharPosition = assemblyPath.Length;
             } else {
-                extension = restrictionName.Substring(extensionCharPosition);           
+                extension = assemblyPath.Substring(extensionCharPosition);           
             }
                         
             // Extract the binary name.
-            restrictionNameDefault = restrictionNameDefault.Substring(startIndex + 1, extensionCharPosition - (startIndex + 1));
+            binaryName = binaryName.Substring(startIndex + 1, extensionCharPosition - (startIndex + 1));
 
             // The array index is the lookup priority: 0 is the per-user product key, 1 per-user
             // global, 2 per-machine product and 3 per-machine global. Slots 0 and 2 stay null when
             // the product configuration is skipped.
             RegistryKey[] regKeyArray = new RegistryKey[4];
             if(skipModuleConfig == false) {
-                regKeyArray[0] = Registry.CurrentUser.OpenSubKey(DalroToKeyName + @"\" + restrictionNameDefault);
-                regKeyArray[2] = Registry.LocalMachine.OpenSubKey(DalroToKeyName + @"\" + restrictionNameDefault);
+                regKeyArray[0] = Registry.CurrentUser.OpenSubKey(DalroToKeyName + @"\" + binaryName);
+                regKeyArray[2] = Registry.LocalMachine.OpenSubKey(DalroToKeyName + @"\" + binaryName);
             }
             regKeyArray[1] = Registry.CurrentUser.OpenSubKey(DalroToKeyName);
             regKeyArray[3] = Registry.LocalMachine.OpenSubKey(DalroToKeyName);
@@ -146,7 +145,7 @@ namespace DalroTo.Common.Localization {
                 for (int i = 0; i < regKeyArray.Length; i++) {
                     if(regKeyArray[i] != null) {
                         // Read the configured language.
-                        string configLanguageName = (string) regKeyArray[i].GetValue(keyNameLanguage);
+                        string configLanguageName = (string) regKeyArray[i].GetValue(DalroToLangValName);
                         if(String.IsNullOrEmpty(configLanguageName) == false) {
                             return configLanguageName;
                         }
@@ -161,7 +160,7 @@ namespace DalroTo.Common.Localization {
                     //      'DalroToRMConsole.exe.config': 'DalroToRMConsole.exe'
                     //
                     // First we check the config file named after the binary without its extension.
-                    string configFilePath = callingAssembly.Substring(0, startIndex + 1) + restrictionNameDefault;
+                    string configFilePath = callingAssembly.Substring(0, startIndex + 1) + binaryName;
                     // For C:\App\Tool.exe, the first file tried is C:\App\Tool.config and the
                     // second is C:\App\Tool.exe.config.
                     string configFile = configFilePath + ConfigFileExtension;
@@ -211,16 +210,13 @@ namespace DalroTo.Common.Localization {
 
             // Check if the configuration file contains the 'Language' configuration.
             try {
-                string keyNameLanguage = ConfigNameLanguage;
-
                 ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
                 fileMap.ExeConfigFilename = configFile;
                 
                 // Open config file.
-                Configuration config = null;
                 // OpenMappedExeConfiguration loads the given file as if it were the exe
                 // configuration. Load errors land in the catch below.
-                config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
                 if(config == null) {
                     return null;
                 }
@@ -233,13 +229,12 @@ namespace DalroTo.Common.Localization {
                         continue;
                     }
                     foreach (ConfigurationSection sectionSetting in section.Sections) {
-                        ClientSettingsSection clientSection = null;
-                        clientSection = sectionSetting as ClientSettingsSection;
+                        ClientSettingsSection clientSection = sectionSetting as ClientSettingsSection;
                         if(clientSection == null) {
                             continue;
                         }
                         foreach (SettingElement setting in clientSection.Settings) {
-                            if(String.Compare(setting.Name, keyNameLanguage, true) == 0) {
+                            if(String.Compare(setting.Name, ConfigNameLanguage, true) == 0) {
                                 string configLanguageName = setting.Value.ValueXml.InnerText;
                                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPLocal.cpp", 170, "Found language configuration '{0}' in configuration file '{1}'.", configLanguageName, configFile);
                                 return configLanguageName; // that's it
@@ -250,7 +245,7 @@ namespace DalroTo.Common.Localization {
             } catch (Exception exp) {
                 // Parse errors are logged and swallowed so the caller can go on to the next
                 // candidate file. For the caller this looks the same as no setting.
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPLocal.cpp", 179, "Error '{0}' occurred while parsing config file '{1}'.", exp.Message.ToString(), configFile);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPLocal.cpp", 179, "Error '{0}' occurred while parsing config file '{1}'.", exp.Message, configFile);
             }
 
             // No configuration available.
