@@ -101,37 +101,37 @@ namespace DalroTo.VelmeBex.EVTANEX
             logger.Trace("ParseServerAndDatabase...");
 
             //parse server and instance name in case of named instance; it's not verified wether they are right
-            string[] sa = new string[2];
+            string[] serverAndDatabase = new string[2];
             // Entries are matched by substring, so a key that merely contains "Data Source" or
             // "Initial Catalog" also matches, and a later match overwrites an earlier one; keys
             // not found leave their slot null.
-            foreach (string val in connStr.Split(';'))
+            foreach (string entry in connStr.Split(';'))
             {
                 //extract values of server and instance
-                if (val.Contains(CONNSTRSERVER))
+                if (entry.Contains(CONNSTRSERVER))
                 {
                     //server name is followed by a comma and a port
-                    if (val.Substring(val.IndexOf('=')).IndexOf(',') > 0)
+                    if (entry.Substring(entry.IndexOf('=')).IndexOf(',') > 0)
                     {
                         // For "Data Source=SRV\SQL,1433" the part from '=' is "=SRV\SQL,1433";
                         // taking from index 1 up to the comma yields "SRV\SQL" and drops the port.
-                        sa[0] = val.Substring(val.IndexOf('=')).Substring(1, val.Substring(val.IndexOf('=')).IndexOf(',') - 1);
+                        serverAndDatabase[0] = entry.Substring(entry.IndexOf('=')).Substring(1, entry.Substring(entry.IndexOf('=')).IndexOf(',') - 1);
                     }
                     else
                     {
                         // server name is available e.g. SERVER\SQLEXPRESS
-                        sa[0] = val.Substring(val.IndexOf('=') + 1);
+                        serverAndDatabase[0] = entry.Substring(entry.IndexOf('=') + 1);
                     }
                 }
-                else if (val.Contains(CONNSTRDATABASE))
+                else if (entry.Contains(CONNSTRDATABASE))
                 {
                     // Everything after the first '=' is the database name, so "Initial
                     // Catalog=Track" gives "Track".
-                    sa[1] = val.Substring(val.IndexOf('=') + 1, val.Length - (val.IndexOf('=') + 1));
+                    serverAndDatabase[1] = entry.Substring(entry.IndexOf('=') + 1, entry.Length - (entry.IndexOf('=') + 1));
                 }
             }
 
-            return sa;
+            return serverAndDatabase;
         }
 
         /// <summary>
@@ -228,11 +228,11 @@ namespace DalroTo.VelmeBex.EVTANEX
 
                     // Both flags must agree: 0 and 0 means off, 2 and 2 means on, and any mix or
                     // other number is unknown.
-                    if (ppTrackingRegValue == 0 && tpViewTrackingRegValue == 0)
+                    if (ppTrackingRegValue == (int)TRACKING_VALUE.TRACKING_VALUE_OFF && tpViewTrackingRegValue == (int)TRACKING_VALUE.TRACKING_VALUE_OFF)
                     {
                         return TRACKING_STATUS.TRACKING_OFF;
                     }
-                    else if (ppTrackingRegValue == 2 && tpViewTrackingRegValue == 2)
+                    else if (ppTrackingRegValue == (int)TRACKING_VALUE.TRACKING_VALUE_ON && tpViewTrackingRegValue == (int)TRACKING_VALUE.TRACKING_VALUE_ON)
                     {
                         return TRACKING_STATUS.TRACKING_ON;
                     }
@@ -283,14 +283,14 @@ namespace DalroTo.VelmeBex.EVTANEX
                     logger.Info("Switch tracking on");
                     // If the second write throws, the first flag stays changed and the two flags
                     // disagree until set again.
-                    trackSubkey.SetValue("Tracking", 2);
-                    ppSubKey.SetValue("Tracking", 2);
+                    trackSubkey.SetValue("Tracking", (int)TRACKING_VALUE.TRACKING_VALUE_ON);
+                    ppSubKey.SetValue("Tracking", (int)TRACKING_VALUE.TRACKING_VALUE_ON);
                 }
                 else
                 {
                     logger.Info("Switch tracking off");
-                    trackSubkey.SetValue("Tracking", 0);
-                    ppSubKey.SetValue("Tracking", 0);
+                    trackSubkey.SetValue("Tracking", (int)TRACKING_VALUE.TRACKING_VALUE_OFF);
+                    ppSubKey.SetValue("Tracking", (int)TRACKING_VALUE.TRACKING_VALUE_OFF);
                 }
                 trackSubkey.Close();
                 ppSubKey.Close();
