@@ -23,8 +23,7 @@ namespace DalroTo.VelmeBex.EVTANEX
             string queryNT = "SELECT * FROM Win32_UserAccount WHERE Name=\"";
             if (userName.Contains("\\"))
             {
-               int pos;
-               pos = userName.IndexOf("\\");
+               int pos = userName.IndexOf("\\");
                queryNT = queryNT + EscapeWqlValue(userName.Substring(pos + 1)) + "\"";
                queryNT = queryNT + "AND Domain=\"" + EscapeWqlValue(userName.Substring(0, pos)) + "\"";
             }
@@ -105,9 +104,7 @@ namespace DalroTo.VelmeBex.EVTANEX
             byteHex = hex.Substring(charIdx, 2);
             sidBytes[byteIdx] = Convert.ToByte(byteHex, 16);
          }
-         SecurityIdentifier secIdentifier = new SecurityIdentifier(sidBytes, 0);
-
-         return secIdentifier;
+         return new SecurityIdentifier(sidBytes, 0);
       }
 
       private const uint PRINTER_ENUM_LOCAL = 0x00000002;
@@ -171,12 +168,12 @@ namespace DalroTo.VelmeBex.EVTANEX
             // The buffer starts with cReturned fixed-size PRINTER_INFO_2 records laid out back to
             // back, followed by the strings they point to, so each record is read by stepping one
             // struct size.
-            long lpr = pPrinterEnum.ToInt64();
+            long printerAddress = pPrinterEnum.ToInt64();
 
             List<PRINTER_INFO_2> printers = new List<PRINTER_INFO_2>();
             for (uint i = 0; i < cReturned; i++)
             {
-               PRINTER_INFO_2 printer = (PRINTER_INFO_2)Marshal.PtrToStructure(new IntPtr(lpr), typeof(PRINTER_INFO_2));
+               PRINTER_INFO_2 printer = (PRINTER_INFO_2)Marshal.PtrToStructure(new IntPtr(printerAddress), typeof(PRINTER_INFO_2));
                if (flags == PRINTER_ENUM_NAME)
                {
                   // For a remote server the spooler returns "\\server\printer"; only the part
@@ -188,7 +185,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                   }
                }
 
-               lpr = lpr + Marshal.SizeOf(typeof(PRINTER_INFO_2));
+               printerAddress = printerAddress + Marshal.SizeOf(typeof(PRINTER_INFO_2));
                printers.Add(printer);
             }
             return printers;
@@ -393,20 +390,20 @@ namespace DalroTo.VelmeBex.EVTANEX
             {
                int bufferSize;
                int retStatus;
-               FMP_PORT_CONFIG_3 pConf3 = new FMP_PORT_CONFIG_3();
-               bufferSize = Marshal.SizeOf(pConf3);
+               FMP_PORT_CONFIG_3 portConfig = new FMP_PORT_CONFIG_3();
+               bufferSize = Marshal.SizeOf(portConfig);
 
-               pInputData = Marshal.AllocHGlobal(Marshal.SizeOf(pConf3));
-               pConf3.dwVersion = PORT_CONFIG_VER3;
+               pInputData = Marshal.AllocHGlobal(Marshal.SizeOf(portConfig));
+               portConfig.dwVersion = PORT_CONFIG_VER3;
                // A version 3 local-type record is sent, with the directory left empty and mode 0;
                // only the user, password and port name carry data.
-               pConf3.dwType = PORT_TYPE_LOCAL;
-               pConf3.szUser = strStorageUserName;
-               pConf3.szPwd = strPwd;
-               pConf3.szPortName = ports[i];
-               pConf3.dwMode = 0;
-               pConf3.szDirectory = string.Empty;
-               Marshal.StructureToPtr(pConf3, pInputData, false);
+               portConfig.dwType = PORT_TYPE_LOCAL;
+               portConfig.szUser = strStorageUserName;
+               portConfig.szPwd = strPwd;
+               portConfig.szPortName = ports[i];
+               portConfig.dwMode = 0;
+               portConfig.szDirectory = string.Empty;
+               Marshal.StructureToPtr(portConfig, pInputData, false);
 
                // XcvData can succeed as a call yet report a failing status from the monitor, so
                // both results are checked.
@@ -449,7 +446,7 @@ namespace DalroTo.VelmeBex.EVTANEX
             }
          }
 
-         return true; ;
+         return true;
       }
 
       /// <summary>
@@ -613,7 +610,7 @@ namespace DalroTo.VelmeBex.EVTANEX
          PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS();
          IntPtr phPrinter = IntPtr.Zero;
          IntPtr pPD = Marshal.AllocHGlobal(Marshal.SizeOf(defaults));
-         IntPtr errVal = IntPtr.Zero, pInputData = IntPtr.Zero;
+         IntPtr pPortName = IntPtr.Zero, pInputData = IntPtr.Zero;
          defaults.DesiredAccess = SERVER_ACCESS_ADMINISTER;
          Marshal.StructureToPtr(defaults, pPD, false);
 
@@ -641,26 +638,26 @@ namespace DalroTo.VelmeBex.EVTANEX
             {
                int bufferSize;
                int retStatus;
-               FMP_PORT_CONFIG_3 pConf3 = new FMP_PORT_CONFIG_3();
-               bufferSize = Marshal.SizeOf(pConf3);
-               pInputData = Marshal.AllocHGlobal(Marshal.SizeOf(pConf3));
-               Marshal.StructureToPtr(pConf3, pInputData, false);
-               string retString = ports[i];
+               FMP_PORT_CONFIG_3 portConfig = new FMP_PORT_CONFIG_3();
+               bufferSize = Marshal.SizeOf(portConfig);
+               pInputData = Marshal.AllocHGlobal(Marshal.SizeOf(portConfig));
+               Marshal.StructureToPtr(portConfig, pInputData, false);
+               string portName = ports[i];
                // GetPortConfig takes the port name as input and writes the FMP_PORT_CONFIG_3
                // record into the output buffer.
-               errVal = Marshal.StringToHGlobalAuto(retString);
+               pPortName = Marshal.StringToHGlobalAuto(portName);
 
-               if (!XcvData(phPrinter, "GetPortConfig", errVal, Encoding.Unicode.GetBytes(retString).Length + 1, pInputData, bufferSize, out bufferSize, out retStatus ) || retStatus != 0)
+               if (!XcvData(phPrinter, "GetPortConfig", pPortName, Encoding.Unicode.GetBytes(portName).Length + 1, pInputData, bufferSize, out bufferSize, out retStatus ) || retStatus != 0)
                {
                   logger.Error("GetPortConfig: XcvData on port {0} failed with error {1} and retStatus {2}.", ports[i], Marshal.GetLastWin32Error(), retStatus );
                   ClosePrinter(phPrinter);
                   return false;
                }
-               pConf3 = (FMP_PORT_CONFIG_3)Marshal.PtrToStructure(pInputData, typeof(FMP_PORT_CONFIG_3));
+               portConfig = (FMP_PORT_CONFIG_3)Marshal.PtrToStructure(pInputData, typeof(FMP_PORT_CONFIG_3));
 
-               if (pConf3.szPwd.Length < 1
-                     || pConf3.szUser.Length < 1
-                     || pConf3.szDirectory.Length < 1)
+               if (portConfig.szPwd.Length < 1
+                     || portConfig.szUser.Length < 1
+                     || portConfig.szDirectory.Length < 1)
                {
                   ClosePrinter(phPrinter);
                   return false;
@@ -668,8 +665,8 @@ namespace DalroTo.VelmeBex.EVTANEX
 
                Marshal.FreeHGlobal(pInputData);
                pInputData = IntPtr.Zero;
-               Marshal.FreeHGlobal(errVal);
-               errVal = IntPtr.Zero;
+               Marshal.FreeHGlobal(pPortName);
+               pPortName = IntPtr.Zero;
             }
 
             if (ClosePrinter(phPrinter) == 0)
@@ -698,10 +695,10 @@ namespace DalroTo.VelmeBex.EVTANEX
                Marshal.FreeHGlobal(pInputData);
                pInputData = IntPtr.Zero;
             }
-            if (errVal != IntPtr.Zero)
+            if (pPortName != IntPtr.Zero)
             {
-               Marshal.FreeHGlobal(errVal);
-               errVal = IntPtr.Zero;
+               Marshal.FreeHGlobal(pPortName);
+               pPortName = IntPtr.Zero;
             }
          }
 

@@ -64,10 +64,10 @@ namespace DalroTo.VelmeBex.EVTANEX
             m_PwdEnc = password;
             m_lastException = null;
 
-            Random ra = new Random();
+            Random random = new Random();
             // The fallback ID is eight digits (10000000 to 99999998), so it can replace exactly
             // the last 8 characters of a generated name in AddPrinterToAdam.
-            m_RandomPrinterID = ra.Next(10000000, 99999999);
+            m_RandomPrinterID = random.Next(10000000, 99999999);
             m_StartRandom = false;
 
             string uri = @"LDAP://";
@@ -88,12 +88,12 @@ namespace DalroTo.VelmeBex.EVTANEX
                             throw m_lastException;
                         }
 
-                        String val = Dns.GetHostEntry(fqdn).AddressList[i].ToString();
-                        if (!string.IsNullOrEmpty(val))
+                        String address = Dns.GetHostEntry(fqdn).AddressList[i].ToString();
+                        if (!string.IsNullOrEmpty(address))
                         {
-                            String path1 = path.Replace(fqdn, val);
+                            String addressPath = path.Replace(fqdn, address);
 
-                            if (TestDirectoryEntry(serverName, path1))
+                            if (TestDirectoryEntry(serverName, addressPath))
                             {
                                 break;
                             }
@@ -105,9 +105,9 @@ namespace DalroTo.VelmeBex.EVTANEX
                     if (m_PPDirectoryEntry == null)
                     {
                         logger.Info("EVTANEX LdapConnection: No IPAddress works, try with HostName");
-                        String path1 = path.Replace(fqdn, Dns.GetHostEntry(fqdn).HostName);
+                        String hostNamePath = path.Replace(fqdn, Dns.GetHostEntry(fqdn).HostName);
 
-                        TestDirectoryEntry(serverName, path1);
+                        TestDirectoryEntry(serverName, hostNamePath);
                     }
                 }
             }
@@ -540,20 +540,20 @@ namespace DalroTo.VelmeBex.EVTANEX
                 logger.Info("EVTANEX TestDirectoryEntry: CreateDirectoryEntry with path:{0}", path);
 
                 m_ServerName = "CN=" + serverName;
-                string path1 = path.ToUpper();
+                string serverContainerPath = path.ToUpper();
 
                 //Insert the printercontainer in front of domain environment
-                int pos = path1.LastIndexOf("/");
+                int pos = serverContainerPath.LastIndexOf("/");
                 // Only when a '/' follows the scheme is the path rewritten to the server container
                 // "CN=<server>,CN=Printers,<base>". Otherwise the path is tested as given.
                 if (pos > 1)
                 {
-                    path1 = string.Format("{0}{1},{2},{3}", path1.Substring(0, pos + 1), m_ServerName, ADAM_FOLDERNAMEPrinter, path1.Substring(pos + 1));
-                    logger.Info("EVTANEX TestDirectoryEntry: Try to connect with the new path: \"{0}\"", path1);
+                    serverContainerPath = string.Format("{0}{1},{2},{3}", serverContainerPath.Substring(0, pos + 1), m_ServerName, ADAM_FOLDERNAMEPrinter, serverContainerPath.Substring(pos + 1));
+                    logger.Info("EVTANEX TestDirectoryEntry: Try to connect with the new path: \"{0}\"", serverContainerPath);
 
-                    if (DoesDirectoryEntryExist(path1, m_UserName, Encryption.Decrypt(m_PwdEnc)))
+                    if (DoesDirectoryEntryExist(serverContainerPath, m_UserName, Encryption.Decrypt(m_PwdEnc)))
                     {
-                        m_PPDirectoryEntry = new DirectoryEntry(path1, m_UserName, Encryption.Decrypt(m_PwdEnc));
+                        m_PPDirectoryEntry = new DirectoryEntry(serverContainerPath, m_UserName, Encryption.Decrypt(m_PwdEnc));
                     }
                     else
                     {
@@ -563,7 +563,7 @@ namespace DalroTo.VelmeBex.EVTANEX
                             // CreateSubFolder takes the encrypted password and decrypts it itself,
                             // so m_PwdEnc is passed unchanged.
                             CreateSubFolder(path.ToUpper(), m_UserName, m_PwdEnc);
-                            m_PPDirectoryEntry = new DirectoryEntry(path1, m_UserName, Encryption.Decrypt(m_PwdEnc));
+                            m_PPDirectoryEntry = new DirectoryEntry(serverContainerPath, m_UserName, Encryption.Decrypt(m_PwdEnc));
                         }
                         catch (System.Runtime.InteropServices.COMException comEx)
                         {
@@ -572,8 +572,8 @@ namespace DalroTo.VelmeBex.EVTANEX
                             //bei Fehler HRESULT wird der LDAPPath scheinbar doch gefunden
                             if (comEx.ErrorCode == -2147019886) 
                             {
-                                m_PPDirectoryEntry = new DirectoryEntry(path1, m_UserName, Encryption.Decrypt(m_PwdEnc));
-                                return (GetPrinterListFromAdam() != null) ? true : false;
+                                m_PPDirectoryEntry = new DirectoryEntry(serverContainerPath, m_UserName, Encryption.Decrypt(m_PwdEnc));
+                                return GetPrinterListFromAdam() != null;
                             }
                         }
                     }
@@ -582,7 +582,7 @@ namespace DalroTo.VelmeBex.EVTANEX
 
                 // A working connection is one where the printer search runs. Any exception below
                 // stores itself for the constructor and clears the entry.
-                return (GetPrinterListFromAdam() != null) ? true : false;
+                return GetPrinterListFromAdam() != null;
             }
             catch (Exception e)
             {
