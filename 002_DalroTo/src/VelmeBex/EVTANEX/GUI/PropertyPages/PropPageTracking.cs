@@ -24,9 +24,9 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 		private BackgroundWorker m_brWorker = null;
 		private FormProgress m_Progress = null;
 		/// <summary>
-		/// 0 means loading the page, 1 means applying; DoWork and RunWorkerCompleted branch on it.
+		/// Loading the page or applying it; DoWork and RunWorkerCompleted branch on it.
 		/// </summary>
-		private int m_ThreadStatus = 0;
+		private TRACKING_BACKGROUNDWORKER_COMMAND m_ThreadStatus = TRACKING_BACKGROUNDWORKER_COMMAND.command_initDLG;
 		private bool m_applystatus = false;
 		#endregion
 	
@@ -40,7 +40,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 			// anlegen der Karteikarte
 			m_PropPageTrackingControl = new PropPageTrackingControl( this, m_Server );
 			Control = m_PropPageTrackingControl;
-			m_ThreadStatus = 0;
+			m_ThreadStatus = TRACKING_BACKGROUNDWORKER_COMMAND.command_initDLG;
 			InitBackgroundWorker();
 			// deutschen Text für den Wartedialog holen
 			InitProgressForm( DalroTo.Common.Localization.LocalizedResources.GetString("HEADER_ServerSettings"), DalroTo.Common.Localization.LocalizedResources.GetString("PROGRESS_TrackingSettings") );
@@ -86,7 +86,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 			
 				// Each apply gets a new worker and a new dialog, because a BackgroundWorker cannot
 				// be started again while it is running and the old dialog has already been closed.
-				m_ThreadStatus = 1;
+				m_ThreadStatus = TRACKING_BACKGROUNDWORKER_COMMAND.command_applyDLGSettings;
 				InitBackgroundWorker();
 				// deutschen Text für den Wartedialog holen
 				InitProgressForm( DalroTo.Common.Localization.LocalizedResources.GetString("HEADER_ServerSettings"), DalroTo.Common.Localization.LocalizedResources.GetString("PROGRESS_SetTrackingSettings") );
@@ -153,7 +153,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 			// error box when it is false in apply mode.
 			m_applystatus = false;
 
-			if (m_ThreadStatus == 0 )
+			if (m_ThreadStatus == TRACKING_BACKGROUNDWORKER_COMMAND.command_initDLG)
 			{
 				// Cancellation is checked only after the work is done, so cancel does not stop a
 				// load or apply that is already running; it only marks the result as cancelled.
@@ -164,7 +164,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 					return;
 				}
 			}
-			else if (1 == m_ThreadStatus)
+			else if (m_ThreadStatus == TRACKING_BACKGROUNDWORKER_COMMAND.command_applyDLGSettings)
 			{
 				m_applystatus = m_PropPageTrackingControl.Apply();
 				if ( m_brWorker.CancellationPending )
@@ -193,7 +193,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 			{
 				logger.Error(e.Error.ToString());
 			}
-			if (m_ThreadStatus == 0 )
+			if (m_ThreadStatus == TRACKING_BACKGROUNDWORKER_COMMAND.command_initDLG)
 			{
 				// The page's control is made here, on the thread that started the worker.
 				m_PropPageTrackingControl = new PropPageTrackingControl( this, m_Server );
@@ -204,7 +204,7 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 					logger.Info("Init tracking property pages was cancelled");
 				}
 			}
-			else if (1 == m_ThreadStatus)
+			else if (m_ThreadStatus == TRACKING_BACKGROUNDWORKER_COMMAND.command_applyDLGSettings)
 			{
 				if (e.Cancelled == true)
 				{
@@ -239,8 +239,8 @@ namespace DalroTo.VelmeBex.EVTANEX.GUI.PropertyPages
 					logger.Info("No progess change command received");
 					return;
 				}
-				int upstate = int.Parse(userstate[0]);
-				if (upstate == 0)
+				int command = int.Parse(userstate[0]);
+				if (command == 0)
 				{
 					m_Progress.Text = userstate[1];
 				}
