@@ -172,17 +172,17 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
             {
                 // Example: "007" parses to 7 and is written back as "7"; writing Text here raises
                 // this handler again with the normalized value.
-                int landing_place = Convert.ToInt32(this.TB_PrinterID.Text);
+                int printerID = Convert.ToInt32(this.TB_PrinterID.Text);
 
-                this.TB_PrinterID.Text = landing_place.ToString();
+                this.TB_PrinterID.Text = printerID.ToString();
 
                 // Both zero branches empty the box, so 0 alone never stays as input.
-                if (this.wasZeroClicked && landing_place == 0)
+                if (this.wasZeroClicked && printerID == 0)
                 {
                     this.TB_PrinterID.Text = string.Empty;
                     this.wasZeroClicked = false;
                 }
-                else if (landing_place!=0)
+                else if (printerID!=0)
                 {
                     this.m_ID=Convert.ToInt32(this.TB_PrinterID.Text).ToString();
                 }

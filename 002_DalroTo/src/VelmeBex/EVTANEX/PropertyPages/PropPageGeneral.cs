@@ -183,15 +183,15 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                     {
                         // Turns a relative or non-normalized path into a full one; if this changes
                         // the text, the user sees the new path and the control takes it over.
-                        string new_JobPath = System.IO.Path.GetFullPath(this.m_PropPageGeneralControl.JobPath);
-						if (string.Compare(new_JobPath,m_PropPageGeneralControl.JobPath, true) != 0)
+                        string fullJobPath = System.IO.Path.GetFullPath(this.m_PropPageGeneralControl.JobPath);
+						if (string.Compare(fullJobPath,m_PropPageGeneralControl.JobPath, true) != 0)
 						{
-							m_PropPageGeneralControl.JobPath = new_JobPath;
+							m_PropPageGeneralControl.JobPath = fullJobPath;
 							
 							mb.Buttons = MessageBoxButtons.OK;
                         
 							mb.Icon = MessageBoxIcon.Information;
-							mb.Text = "\"" + new_JobPath + "\"\n" + DalroTo.Common.Localization.LocalizedResources.GetString("INFO_ChangePath");
+							mb.Text = "\"" + fullJobPath + "\"\n" + DalroTo.Common.Localization.LocalizedResources.GetString("INFO_ChangePath");
 							ParentSheet.ShowDialog(mb);
 						}
                         logger.Info("EVTANEX SetRegistryValues: Try to check if path exists ...");
@@ -199,7 +199,7 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                         InitBackgroundWorker();
                         // The folder is created on a worker thread while the modal progress dialog
                         // blocks this thread; the dialog closes when the worker completes.
-                        this.m_BwWorker.RunWorkerAsync(new_JobPath);
+                        this.m_BwWorker.RunWorkerAsync(fullJobPath);
                         ParentSheet.ShowDialog(m_FrmProgress);
 
 
@@ -207,8 +207,8 @@ namespace DalroTo.VelmeBex.EVTANEX.PropertyPages
                         // after the worker finishes.
                         if (bCreateDir == true)
                         {
-                             regTpMExt.SetValue("JobPath", new_JobPath);
-                             regTpMMC.SetValue("JobPath", new_JobPath);
+                             regTpMExt.SetValue("JobPath", fullJobPath);
+                             regTpMMC.SetValue("JobPath", fullJobPath);
                         }
                         else
                         {
