@@ -360,9 +360,7 @@ namespace DalroTo.Common
 			{
 				uint defaultUInt32 = Convert.ToUInt32(defaultValue);
 				uint returnValueUInt32 = GetDWordValue(rootKey, subKeyPath, valueName, defaultUInt32);
-				bool returnValueBool = Convert.ToBoolean(returnValueUInt32);
-
-				return returnValueBool;
+				return Convert.ToBoolean(returnValueUInt32);
 			}
 			finally
 			{
@@ -379,9 +377,7 @@ namespace DalroTo.Common
 
 				// Unchecked cast: values above int.MaxValue wrap to negatives; for example
 				// 0xFFFFFFFF becomes -1.
-				int returnValueInt32 = (int)returnValueUInt32;
-
-				return returnValueInt32;
+				return (int)returnValueUInt32;
 			}
 			finally
 			{
